@@ -1,0 +1,24 @@
+using System.Runtime.CompilerServices;
+
+using Shark;
+using Shark.Utilities;
+using Shark.Extensions;
+
+namespace Shark.Runtime
+{
+    /// <summary>
+    /// Raised with the entry and the action that was applied to it.
+    /// </summary>
+    public delegate void CacheEntryModifiedEventHandler<TIndex, TData>(CacheEntry<TIndex, TData> entry, CacheEntryActions committed);
+
+    /// <summary>
+    /// Byte values are fixed so stored or transmitted actions keep their meaning.
+    /// </summary>
+    public enum CacheEntryActions : byte
+    {
+        Unknown = 0x00,
+        Create = 0x01,
+        Update = 0x02,
+        Delete = 0x03
+    }
+}

@@ -1,0 +1,7 @@
+namespace POS.Net
+{
+	/// <summary>
+	/// Handles host registeration process.
+	/// </summary>
+	public delegate void OnHostRegisteredHandler();
+}

@@ -1,0 +1,18 @@
+using POS.Net;
+using Shark;
+using Shark.Net;
+using Shark.Net.Http;
+
+namespace POS.Services
+{
+  public class POSHostLeaveHandler_5_0_1000: POSPublicLanServiceHandler<int, bool>
+  {
+    protected override bool Process(Connection connection, int id)
+    {
+      if (!Host.HasClient(id))
+        return true;
+
+      return Host.RemoveClient(id);
+    }
+  }
+}

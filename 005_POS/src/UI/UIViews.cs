@@ -1,0 +1,29 @@
+namespace POS.UI
+{
+	/// <summary>
+	/// Specifies UI view.
+	/// </summary>
+	public enum UIViews
+	{
+		/// <summary>
+		/// The initialization view is being displaied.
+		/// </summary>
+		InitializationView,
+		/// <summary>
+		/// The staff login is being displaied.
+		/// </summary>
+		StaffLoginView,
+		/// <summary>
+		/// The bartender view is being displaied.
+		/// </summary>
+		BartenderView,
+		/// <summary>
+		/// The table view is being displaied.
+		/// </summary>
+		TableView,
+		/// <summary>
+		/// The menu view is being displaied.
+		/// </summary>
+		MenuView
+	}
+}

@@ -1,0 +1,22 @@
+namespace AnimationOrTween {
+    /// <summary>
+    /// Reverse and Forward are -1 and 1; Toggle is 0 and the default.
+    /// </summary>
+    public enum Direction {
+        Reverse = -1,
+        Toggle = 0,
+        Forward = 1
+    }
+
+    public enum DisableCondition {
+        DisableAfterReverse = -1,
+        DoNotDisable = 0,
+        DisableAfterForward = 1
+    }
+
+    public enum EnableCondition {
+        DoNothing,
+        EnableThenPlay,
+        IgnoreDisabledState
+    }
+}

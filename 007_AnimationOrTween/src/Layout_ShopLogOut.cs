@@ -1,0 +1,9 @@
+using System;
+
+[Serializable]
+public class Layout_ShopLogOut : Layout
+{
+	internal GO_ShopLogOut go;
+
+	public Layout_ShopLogOut() : base() { }
+}
