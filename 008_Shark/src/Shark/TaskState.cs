@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using Shark.Runtime;
 
 namespace Shark
 {

@@ -184,6 +184,14 @@ namespace Shark
 		}
 
 		/// <summary>
+		/// Register a task that this worker repeats until it stops
+		/// </summary>
+		protected TaskState RegisterTask(Task task)
+		{
+			return RegisterTask(task, null, true);
+		}
+
+		/// <summary>
 		/// Start the worker
 		/// </summary>
 		/// <seealso cref="Worker.Stop"/>

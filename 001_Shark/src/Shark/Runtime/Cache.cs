@@ -1,17 +1,13 @@
 using System.IO;
 using System.Linq;
 using Shark;
-using Shark.Extensible;
-using Shark.Extensible.Modules;
 using Shark.Utilities;
-using Shark.Utilities.Collections;
 using Shark.Runtime.Serialization;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.Remoting;
-using Shark.Security;
 using System.Runtime.Serialization;
 
 namespace Shark.Runtime

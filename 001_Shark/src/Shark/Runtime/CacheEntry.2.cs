@@ -2,7 +2,6 @@ using System.Runtime.CompilerServices;
 
 using Shark;
 using Shark.Utilities;
-using Shark.Extensions;
 
 namespace Shark.Runtime
 {
@@ -19,6 +18,11 @@ namespace Shark.Runtime
         Unknown = 0x00,
         Create = 0x01,
         Update = 0x02,
-        Delete = 0x03
+        Delete = 0x03,
+        Insert = Create,
+        New = Create,
+        Fetched = Create,
+        Modified = Update,
+        Removed = Delete
     }
 }

@@ -184,7 +184,7 @@ namespace Shark.Runtime
                         // last-modified ticks, each a little-endian-in-memory long.
                         byte[] buffer = new byte[16];
                         int position = 0;
-                        while (position < buffer.Length) position += stream.Read(buffer, 0, buffer.Length - position);
+                        while (position < buffer.Length) position += stream.Read(buffer, position, buffer.Length - position);
                         stream.Close();
 
                         long[] temporaryBuffer = new long[2];
@@ -215,7 +215,7 @@ namespace Shark.Runtime
 
                         byte[] buffer = new byte[16];
                         int position  = 0;
-                        while (position < buffer.Length) position += stream.Read(buffer, 0, buffer.Length - position);
+                        while (position < buffer.Length) position += stream.Read(buffer, position, buffer.Length - position);
                         stream.Close();
 
                         long[] temporaryBuffer = new long[2];

@@ -2,7 +2,6 @@ using System.Runtime.CompilerServices;
 
 using Shark;
 using Shark.Utilities;
-using Shark.Extensions;
 
 namespace Shark.Runtime
 {

@@ -7,6 +7,8 @@ namespace Shark.Components
     {
         Unknown,
         RequestData,
-        ResponseData
+        ResponseData,
+        Request = RequestData,
+        Response = ResponseData
     }
 }

@@ -11,7 +11,7 @@ namespace Shark.Utilities
         /// </summary>
         private static MD5CryptoServiceProvider _MD5 = new MD5CryptoServiceProvider();
 
-        public static string ToMD5(string text)
+        public static string ToMD5(this string text)
         {
             try
             {

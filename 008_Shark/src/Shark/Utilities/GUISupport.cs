@@ -3,22 +3,6 @@ using System;
 namespace Shark.Utilities
 {
     /// <summary>
-    /// Determines the editor type.
-    /// </summary>
-    public enum GUIEditorTypes
-    {
-        /// <summary>
-        /// Default editor type - automatically determines the editor for the member.
-        /// </summary>
-        Default,
-
-        /// <summary>
-        /// Filename editor showing filename open dialog.
-        /// </summary>
-        FileName,
-    }
-
-    /// <summary>
     /// Represents an attribute which indicates the class or property support GUI integration
     /// </summary>
     /// <remarks>

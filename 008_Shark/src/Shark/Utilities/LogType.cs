@@ -10,6 +10,10 @@ namespace Shark.Utilities
         Unknown,
         Error,
         Warning,
-        Information
+        Information,
+        Debug,
+        ERROR = Error,
+        WARNING = Warning,
+        Info = Information
     }
 }
