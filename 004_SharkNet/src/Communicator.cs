@@ -534,7 +534,7 @@ namespace Shark.Net
                     IServiceRequestInfo context = null;
                     // Runs synchronously on the caller's thread, so the returned state is already
                     // complete.
-                    Object answer = services[0].Process(request, ref context);
+                    Object answer = services[0].Process(request, out context);
 
                     try
                     {

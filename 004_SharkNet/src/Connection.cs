@@ -1383,8 +1383,12 @@ namespace Shark.Net
                             {
                                 if ((outgoingMessage.Type & (MessageTypes.SharkMessage | MessageTypes.Request)) == (MessageTypes.SharkMessage | MessageTypes.Request))
                                 {
-                                    // Marks a request as started once its bytes are on the wire.
-                                    _ExecutingRequestStates[outgoingMessage.TransactionID].NotifyStart();
+                                    // Marks a request as started once its bytes are on the wire;
+                                    // a request answered meanwhile is no longer listed.
+                                    ServiceRequestState started;
+                                    lock (_ExecutingRequestStates)
+                                        _ExecutingRequestStates.TryGetValue(outgoingMessage.TransactionID, out started);
+                                    started?.NotifyStart();
                                 }
 
                                 Protocol.FinishProceedMessage(outgoingMessage, this);

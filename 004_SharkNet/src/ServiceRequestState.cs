@@ -45,7 +45,7 @@ namespace Shark.Net
 			}
 		}
 
-		internal void NotifyFailure( RequestResult result, Exception e )
+		internal void NotifyFailure( RequestResult result, Exception e = null )
 		{
 			lock ( this )
 			{

@@ -43,6 +43,15 @@ namespace Shark.Net.Protocols
 
 		public override bool WriteMessage(OutgoingMessage message, Connection connection, Shark.IO.OutgoingStream output)
 		{
+			// A request for a service the partner does not have is answered here, before its type
+			// byte goes out, so that the partner's stream stays in step.
+			if (message is SharkOutgoingRequestMessage request && !_PartnerServiceLookup.ContainsKey(request.ServiceName))
+			{
+				connection.Queue(new SharkIncomingResponseMessage(request.TransactionID,
+					RequestResult.UnrecognizedService, null));
+				return true;
+			}
+
 			output.WriteByte((byte)message.Type);
 
 			switch (message.Type & (MessageTypes.SharkMessage | MessageTypes.ProtocolMessage | MessageTypes.Request | MessageTypes.Response))
@@ -231,13 +240,6 @@ namespace Shark.Net.Protocols
 		private void _WriteSharkRequest(SharkOutgoingRequestMessage msg, 
 			Connection connection, Shark.IO.OutgoingStream stream)
 		{
-			if (!_PartnerServiceLookup.ContainsKey(msg.ServiceName))
-			{
-				connection.Queue(new SharkIncomingResponseMessage(msg.TransactionID,
-					RequestResult.UnrecognizedService, null));
-				return;
-			}
-
 			using (var writer = new BinaryWriter(stream))
 			{
 				writer.Write(msg.TransactionID);

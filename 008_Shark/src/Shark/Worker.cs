@@ -241,13 +241,14 @@ namespace Shark
 						{
 							try
 							{
+								// Set running flag before the task runs, since its loop may
+								// test it at once
+								IsRunning = true;
+
 								// Start this task in a background thread
 								Thread thread = new Thread(_TaskHandler);
 								thread.IsBackground = true;
 								thread.Start(state);
-
-								// Set running flag
-								IsRunning = true;
 							}
 							catch(Exception e)
 							{

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 
 namespace Shark.Components
@@ -18,7 +19,27 @@ namespace Shark.Components
             for (int i = 0; i < tmpAssemblies.Length; i++)
             {
                 object[] tmpAttributes = tmpAssemblies[i].GetCustomAttributes(typeof(SharkComponentAttribute), false);
+                RegisterServiceClasses(tmpAssemblies[i]);
             }
+        }
+
+        /// <summary>
+        /// Registers the classes marked with <see cref="ServiceAttribute"/>; only assemblies built
+        /// on this one can hold them.
+        /// </summary>
+        private static void RegisterServiceClasses(Assembly assembly)
+        {
+            Assembly shark = typeof(ServiceAttribute).Assembly;
+            if (assembly != shark && !assembly.GetReferencedAssemblies().Any(name => name.Name == shark.GetName().Name))
+                return;
+
+            Type[] types;
+            try { types = assembly.GetTypes(); }
+            catch (ReflectionTypeLoadException e) { types = e.Types; }
+
+            foreach (Type type in types)
+                if (type != null && type.IsDefined(typeof(ServiceAttribute), false))
+                    Services.Register(type.FullName, type);
         }
 
         private static void OnAssemblyLoad(object sender, AssemblyLoadEventArgs args)
@@ -27,6 +48,7 @@ namespace Shark.Components
             if (Framework.AutoLoadComponents)
             {
                 object[] tmpAttributes = args.LoadedAssembly.GetCustomAttributes(typeof(SharkComponentAttribute), false);
+                RegisterServiceClasses(args.LoadedAssembly);
             }
         }
     }
