@@ -37,13 +37,13 @@ namespace Tests
     {
         static SharkTests()
         {
-            Framework.DataDirectory = Path.Combine(Path.GetTempPath(), "shark-tests-" + Guid.NewGuid().ToString("N"));
+            TestHost.Start();
         }
 
         [Fact]
         public void Service_registered_by_assembly_attribute_is_reached_after_start()
         {
-            Framework.Start();
+            TestHost.Start();
             try
             {
                 Assert.Equal("Hello Ann", Services.Process<string, string>("Tests.Greet", "Ann"));
@@ -55,7 +55,7 @@ namespace Tests
         [Fact]
         public void Start_runs_a_registered_automation_and_stop_ends_it()
         {
-            Framework.Start();
+            TestHost.Start();
             var ticker = Automations.Get<Ticker>();
             try
             {

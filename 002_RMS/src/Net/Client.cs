@@ -9,7 +9,6 @@ using System.Threading;
 
 using Shark;
 using Shark.Components;
-using Shark.Data;
 using Shark.Net;
 using Shark.Net.Data;
 using Shark.Utilities;

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using RMS.Common;
+using RMS.Data;
 using Shark;
 using System.Threading;
 using ProtoBuf;

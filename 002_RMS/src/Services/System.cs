@@ -7,7 +7,6 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using RMS.Runtime.Data;
 using RMS.Runtime;
-using Shark.Data;
 using Shark;
 using System.Globalization;
 using Shark.Net;

@@ -290,7 +290,9 @@ namespace RMS.Data
 
         WindowsPC = 1,
 
-        Android =2
+        Android =2,
+
+        Windows = WindowsPC
     }
 
     [Flags]

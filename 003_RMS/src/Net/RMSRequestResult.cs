@@ -28,6 +28,14 @@ namespace RMS.Net
         /// <summary>
         /// Request successfully handled by the sever.
         /// </summary>
-        OK = 4
+        OK = 4,
+
+        Success = OK,
+        Succeed = OK,
+        AccessDenied = InvalidCredential,
+        InvalidSessionID = InvalidCredential,
+        NotEnoughPermission = NotPermitted,
+        WrongServicePermissionLevel = NotPermitted,
+        InvalidServiceFormat = InvalidRequest
     }
 }

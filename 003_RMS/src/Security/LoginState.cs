@@ -9,7 +9,11 @@ namespace RMS.Security
         Staff       = 1,    //0001
         Shop        = 2,    //0010
         User        = 3,    //0011
-        Device      = 4     //0100
+        Device      = 4,    //0100
+        Emergency   = 5,    //0101
+
+        Host        = Shop,
+        PaymentID   = Emergency
     }
 
     /// <summary>
@@ -57,6 +61,17 @@ namespace RMS.Security
         /// <summary>
         /// client could not connect to server and finish the login process
         /// </summary>
-        RequestFailed
+        RequestFailed,
+
+        Success = Succeed,
+        Succeeded = Succeed,
+        Successful = Succeed,
+        InternalError = RequestFailed,
+        NotAvailable = RequestFailed,
+        RejectedNotAvailable = RequestFailed,
+        RejectedAccessDenied = PasswordError,
+        Failed_UNMATCHED_PIN = PasswordError,
+        RejectedLoginBlocked = InvalidCredential,
+        UnknownDevice = InvalidCredential
     }
 }
