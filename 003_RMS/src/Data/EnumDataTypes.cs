@@ -6,7 +6,11 @@ namespace RMS.Data
     {
         Near,
         Center,
-        Far
+        Far,
+
+        MiddleLeft = Near,
+        MiddleCenter = Center,
+        MiddleRight = Far
     }
 
     public enum CapitalState
@@ -40,7 +44,29 @@ namespace RMS.Data
         Item = 1,
         Order = 2,
         AfterExtraFee = 4,
-        BeforeExtraFee = 8
+        BeforeExtraFee = 8,
+
+        // Fees applied before the item's or order's own extra fee and discount, and after them
+        ItemFlatIncrease = Item | BeforeExtraFee,
+        DItemFee = ItemFlatIncrease,
+        ItemDiscount = ItemFlatIncrease,
+        ItemFlatCut = Item | AfterExtraFee,
+        XItemFee = ItemFlatCut,
+        ItemExtra = ItemFlatCut,
+        OrderFlatIncrease = Order | BeforeExtraFee,
+        DFee = OrderFlatIncrease,
+        OrderDiscount = OrderFlatIncrease,
+        OrderFlatCut = Order | AfterExtraFee,
+        XFee = OrderFlatCut,
+        OrderExtra = OrderFlatCut,
+        DELIVERY_PLACE = OrderFlatCut,
+
+        // Every item fee, or every order fee
+        ItemExFee = Item,
+        OrderedItem = Item,
+        PerItemOrder = Item,
+        XTotalFee = Order,
+        PerOrder = Order
     }
 
     public enum InventoryIEState
@@ -100,7 +126,34 @@ namespace RMS.Data
         Cancel,
         Finish,
         ChangeValue,
-        ChangeStates
+        ChangeStates,
+
+        Created = Create,
+        Add = AddItems,
+        ItemChange = AddItems,
+        ItemCountChanged = AddItems,
+        ItemsRemoved = RemoveItems,
+        ExtraFee = UpdateFees,
+        FeeChanged = UpdateFees,
+        NoteChanged = UpdateNotes,
+        Moved = Move,
+        MoveDown = Move,
+        Transfer = Move,
+        Merged = Merge,
+        Selected = Split,
+        Received = Split,
+        Settled = Split,
+        Checkout = Finish,
+        Complete = Finish,
+        Alter = ChangeValue,
+        AlterRequest = ChangeValue,
+        Access = ChangeStates,
+        Update = ChangeStates,
+        StateChanged = ChangeStates,
+        Print = ChangeStates,
+        Order = ChangeStates,
+        Reopen = ChangeStates,
+        DeliverringFlagChanged = ChangeStates
     }
 
     /// <summary>
@@ -126,7 +179,40 @@ namespace RMS.Data
         Waiting = 4096,
         Delivering = 8192,
         Accepted = 16384,
-        Paid = 32768
+        Paid = 32768,
+
+        Priority = 65536,
+        Printed = 131072,
+        IsLocked = 262144,
+        Served = 524288,
+        Unserved = 1048576,
+        ServiceRequired = 2097152,
+        NeedsStaffServe = 4194304,
+        Empty = 8388608,
+        QontractBlocked = 16777216,
+
+        None = Unknown,
+        Normal = Unknown,
+        Cancelled = Canceled,
+        // An order that is paid or closed no longer holds its table
+        CheckedOut = Paid | Finished,
+        Completed = Finished,
+        Closed = Finished,
+        IsSettled = Finished,
+        IsClosed = Splitted,
+        IsMoved = Moved,
+        IsMerged = Merged,
+        IsOpen = Serving,
+        IsReceived = ItemAdded,
+        Queued = Waiting,
+        Marked = Accepted,
+        Delivered = Delivering,
+        FeeChanged = FeeApplied,
+        ExtraFeeModified = FeeApplied,
+        ItemsChanged = ItemAdded,
+        ItemFormChanged = ItemAdded,
+        Modified = ValueChanged,
+        Altered = ValueChanged
     }
 
     public enum OrderedItemActions
@@ -139,7 +225,27 @@ namespace RMS.Data
         AddStates,
         Finish,
         UpdateScale,
-        ChangeOrder
+        ChangeOrder,
+
+        Add = Create,
+        Order = Create,
+        ItemOrderred = Create,
+        Reorder = Create,
+        Delete = Cancel,
+        Moved = Move,
+        ItemMoved = Move,
+        MoveDown = Move,
+        ExtraFee = UpdateFees,
+        ExtraChanged = UpdateFees,
+        Free = UpdateFees,
+        PriceChange = UpdateFees,
+        NoteChange = UpdateNotes,
+        NoteChanged = UpdateNotes,
+        Notes = UpdateNotes,
+        Update = AddStates,
+        Pay = Finish,
+        Scale = UpdateScale,
+        ScaleChanged = UpdateScale
     }
 
     /// <summary>
@@ -157,7 +263,23 @@ namespace RMS.Data
         FeeApplied = 32,
         Finished = 64,
         Lost = 128,
-        Online = 256
+        Online = 256,
+
+        Pulled = 512,
+        Moving = 1024,
+
+        None = Unknown,
+        Cancelled = Canceled,
+        MovedOut = Moved,
+        Paid = Finished,
+        Payed = Finished,
+        Processed = Processing,
+        Cooked = Processing,
+        Serving = Processing,
+        Queued = Ordered,
+        Free = FeeApplied,
+        // Items in these states are no longer shown
+        HiddenStatesMask = Moved | Lost
     }
 
     public enum PaymentActions
@@ -219,6 +341,27 @@ namespace RMS.Data
         /// All is the sum of every defined option; update it whenever an option is added.
         /// </summary>
         All = 31743, //0111 1011 1111 1111,
+
+        PRINT_BILLS = 32768,
+        PRINT_ORDERS = 65536,
+        PRINT_FOODS = 131072,
+        PRINT_DRINKS = 262144,
+        PRINT_FOODS_ALONE = 524288,
+        ONE_LINE_BREAK = 1048576,
+
+        PrintShopName = ShopInformation,
+        PrintStaffName = StaffInformation,
+        PrintOrderStart = OrderStartTime,
+        PrintOrderEnd = OrderEndTime,
+        PrintItemID = ItemName,
+        PrintItemQuantity = ItemQuantity,
+        PrintItemFee = ItemFee,
+        PrintItemNote = ItemNote,
+        PrintItemPrice = ItemPrice,
+        PrintItemSubtotal = ItemSubtotal,
+        PrintBillFeeDetails = OrderFee,
+        PrintBillHeader = BillHeader,
+        PrintBillFooter = BillFooter
     }
 
     [Flags]
@@ -231,7 +374,46 @@ namespace RMS.Data
         Cashier = 8,
         Manager = 16,
         Security = 32,
-        Online = 64
+        Online = 64,
+
+        General = 128,
+        Tables = 256,
+        ViewTable = 512,
+        ViewOrder = 1024,
+        ViewInfo = 2048,
+        Option = 4096,
+        OrderEdit = 8192,
+        OrderDelete = 16384,
+        POS_TableMove = 32768,
+        RegisterIn = 65536,
+        CanAccessBackupOrders = 131072,
+        CanModifyItemLocally = 262144,
+        Discount = 524288,
+        LessOrderPrint = 1048576,
+
+        None = Unknown,
+        CanOrder = OrderTaker,
+        TakeOrder = OrderTaker,
+        AddOrderedItem = OrderTaker,
+        Bar = Bartender,
+        Cash = Cashier,
+        CloseBook = Cashier,
+        Operator = Manager,
+        Manage = Manager,
+        ManageTableMap = Manager,
+        OrderManage = Manager,
+        OrderManagement = Manager,
+        PaymentsManagement = Manager,
+        ForceCancel = Manager,
+        Cancel = Manager,
+        CanDeleteOrder = Manager,
+        OnlineOrders = Online,
+        ManageOnlineOrders = Online,
+        CanModifyItemOnline = Online,
+        AcceptNewOrder = Online,
+        CanOrderDelivery = Online,
+        CanDelivery = Online,
+        AssignDelivery = Online
     }
 
     [Flags]
@@ -241,7 +423,12 @@ namespace RMS.Data
         Free = 1,
         Serving = 2,
         Locked = 4,
-        Deleted = 8
+        Deleted = 8,
+
+        // Marks the disposal table, the one with ID 0
+        Disposable = 16,
+
+        None = Unknown
     }
 
     public enum TimeUnits
