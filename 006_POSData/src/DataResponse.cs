@@ -6,6 +6,7 @@ namespace POS.Data
     using RMS.Data;
     using Shark.Components;
     using Shark.Runtime.Serialization;
+    using Serializer = Shark.Runtime.Serialization.Serializer;
     using System;
     using System.Collections.Generic;
     using System.IO;

@@ -27,6 +27,20 @@ namespace POS.Data
         Notes = 12,
         Printers = 13,
         PrintingGroups = 14,
-        QueuedOrders = 15
+        QueuedOrders = 15,
+
+        Staff = Staffs,
+        MenuItem = MenuItems,
+        MenuGroup = MenuGroups,
+        Table = Tables,
+        TableGroup = TableGroups,
+        TablesLockState = TableLocks,
+        Order = Orders,
+        OrderedItem = OrderedItems,
+        Fee = Fees,
+        Currency = Currencies,
+        Note = Notes,
+        Printer = Printers,
+        PrintingGroup = PrintingGroups
     }
 }

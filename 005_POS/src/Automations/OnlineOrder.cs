@@ -385,7 +385,7 @@ namespace POS.Automations
                             DateTime now = RMSTime.UtcNow;
                             ulong id = Identification<OrderData>.GenerateUniqueIdentifier();
                             ulong table = Tables[0];
-                            OrderStates state = OrderStates.Online | OrderStates.Queued | OrderStates.Priority;
+                            OrderStates orderState = OrderStates.Online | OrderStates.Queued | OrderStates.Priority;
                             AppliedFee[] fees = new AppliedFee[]
                             {
                                 AppliedFee.Create(0, 0, FeeTypes.DELIVERY_PLACE, Language.Get("print-label-delivery-fee", ""), output.Orders[i].DeliveryFee)
@@ -400,11 +400,11 @@ namespace POS.Automations
                             string note = output.Orders[i].ContactName + "\n" + output.Orders[i].ContactNumber + "\n" + output.Orders[i].DeliveryAddress +
                                 "\n" + output.Orders[i].DeliveryTime.AddHours(Configuration.TimeZoneOffset).ToString("dd/MM/yyyy HH:mm") + "\n" +
                                 output.Orders[i].Distance;
-                            decimal price = output.Orders[i].TotalPrice;
+                            Price price = output.Orders[i].TotalPrice;
                             // The total includes the delivery fee, while the price excludes it.
                             // For example 20.00 plus 3.50 gives 23.50.
-                            decimal total = output.Orders[i].TotalPrice + output.Orders[i].DeliveryFee;
-                            OrderData order = OrderData.Create(id, table, state, fees, discount, addition, waiter, cashier, note, price, total, now, now);
+                            Price total = output.Orders[i].TotalPrice + output.Orders[i].DeliveryFee;
+                            OrderData order = OrderData.Create(id, table, orderState, fees, discount, addition, waiter, cashier, note, price, total, now, now);
                             List<OrderedItemData> itemsData = new List<OrderedItemData>();
                             List<OrderedItemLog> itemLogs = new List<OrderedItemLog>();
 
@@ -413,7 +413,7 @@ namespace POS.Automations
                                 if (output.Orders[i].Items[j] == null)
                                     continue;
 
-                                string menuItemID = output.Orders[i].Items[j].MenuItemID;
+                                ulong menuItemID = output.Orders[i].Items[j].MenuItemID;
                                 string name = output.Orders[i].Items[j].Name;
                                 AppliedFee[] emptyFees = new AppliedFee[0];
                                 OrderedItemData item = OrderedItemData.Create(Identification<OrderedItemData>.GenerateUniqueIdentifier(),
@@ -432,7 +432,7 @@ namespace POS.Automations
                                 new AddOrderLogsInstruction(new OrderLog[]
                                 {
                                     OrderLog.Create(order, OrderActions.Print),
-                                    OrderLog.Create(order, OrderActions.Order, itemsData.Count + " -> " + (LiteralString)output.Orders[i].TotalPrice)
+                                    OrderLog.Create(order, OrderActions.Order, itemsData.Count + " -> " + (string)output.Orders[i].TotalPrice)
                                 }),
                                 new CreateOrderedItemsInstruction(itemsData.ToArray()),
                                 new AddOrderedItemLogsInstruction(itemLogs.ToArray())

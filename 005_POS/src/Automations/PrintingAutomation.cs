@@ -9,7 +9,6 @@ using POS.Runtime;
 using POS.UI;
 using RMS.Common;
 using RMS.Data;
-using RMS.Exceptions;
 using RMS.Net;
 using RMS.Printing;
 using RMS.Runtime;

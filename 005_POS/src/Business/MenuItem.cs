@@ -27,7 +27,7 @@ namespace POS.Business
             if (committed == CacheEntryActions.Update)
             {
                 // reload image
-                Services.ProcessASync<MenuItemData, bool>("POS.Menu.Image.Load_5_0_1000",
+                Shark.Services.ProcessASync<MenuItemData, bool>("POS.Menu.Image.Load_5_0_1000",
                     entry.Data,
                     false,
                     (result, state) => { if (result) ImageUpdated?.Invoke(); },
@@ -60,7 +60,7 @@ namespace POS.Business
         public byte[] ImageData { get { return RMSStateCache<byte[]>.Retrive("menu-item:image:" + this.ID, null); } }
         public bool LoadImage()
         {
-            if (Services.Process<MenuItemData, bool>("POS.Menu.Image.Load_5_0_1000", this.Data, false))
+            if (Shark.Services.Process<MenuItemData, bool>("POS.Menu.Image.Load_5_0_1000", this.Data, false))
             {
                 ImageUpdated?.Invoke();
                 return true;
@@ -69,7 +69,7 @@ namespace POS.Business
         }
         public void LoadImageASync(AsyncOperationCallback<bool> callback = null, object state = null)
         {
-            Services.ProcessASync<MenuItemData, bool>("POS.Menu.Image.Load_5_0_1000",
+            Shark.Services.ProcessASync<MenuItemData, bool>("POS.Menu.Image.Load_5_0_1000",
                 this.Data,
                 false,
                 (result, o) =>

@@ -7,7 +7,6 @@ using RMS.Data;
 using RMS.Runtime;
 using POS.Common;
 using POS.Data;
-using POS.Resources;
 using POS.Runtime;
 
 namespace POS.Business

@@ -35,7 +35,7 @@ namespace POS.Business
 		static void _EntryModified(CacheEntry<ulong, StaffData> entry, CacheEntryActions committed)
 		{
 			if (committed == CacheEntryActions.Update)
-				Services.ProcessASync<StaffData, bool>("POS.Staff.Image.Load_5_0_1000", entry.Data, false, (result, o) =>
+				Shark.Services.ProcessASync<StaffData, bool>("POS.Staff.Image.Load_5_0_1000", entry.Data, false, (result, o) =>
 				{
 					if (result) ImageUpdated?.Invoke();
 				});
@@ -249,7 +249,7 @@ namespace POS.Business
 		/// <returns></returns>
 		public bool LoadImage()
 		{
-			if (Services.Process<StaffData, bool>("POS.Staff.Image.Load_5_0_1000", Data, false))
+			if (Shark.Services.Process<StaffData, bool>("POS.Staff.Image.Load_5_0_1000", Data, false))
 			{
 				ImageUpdated?.Invoke();
 				return true;
@@ -264,7 +264,7 @@ namespace POS.Business
 		/// <param name="state">The user defined argument carried to callback.</param>
 		public void LoadImageASync(AsyncOperationCallback<bool> callback = null, object state = null)
 		{
-			Services.ProcessASync<StaffData, bool>("POS.Staff.Image.Load_5_0_1000", Data, false, (result, o) =>
+			Shark.Services.ProcessASync<StaffData, bool>("POS.Staff.Image.Load_5_0_1000", Data, false, (result, o) =>
 			{
 				if (result) ImageUpdated?.Invoke();
 

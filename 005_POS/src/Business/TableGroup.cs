@@ -4,6 +4,7 @@ using RMS.Data;
 using RMS.Net;
 using RMS.Runtime;
 using POS.Runtime;
+using Shark.Runtime;
 using System;
 using System.Collections.Generic;
 using System.Linq;

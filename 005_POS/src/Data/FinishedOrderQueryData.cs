@@ -2,7 +2,6 @@ using System;
 using System.Runtime.Serialization;
 using ProtoBuf;
 using RMS.Data;
-using RMS.Common.DataSources;
 using POS.Business;
 
 namespace POS.Data

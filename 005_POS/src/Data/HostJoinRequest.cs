@@ -1,6 +1,5 @@
 using RMS.Common;
 using ProtoBuf;
-using RMS.Common.Connectivity;
 using RMS.Data;
 using System;
 using System.Net;

@@ -1,6 +1,5 @@
 using RMS.Common;
 using ProtoBuf;
-using RMS.Common.Connectivity;
 
 namespace POS.Data
 {

@@ -1,7 +1,6 @@
 using System.Runtime.Serialization;
 using ProtoBuf;
 using RMS.Data;
-using RMS.Common.DataSources;
 using RMS.Common;
 using POS.Business;
 

@@ -1,7 +1,6 @@
 using System.Runtime.Serialization;
 using ProtoBuf;
 using RMS.Data;
-using RMS.Common.DataSources;
 using POS.Business;
 
 namespace POS.Data

@@ -1,6 +1,5 @@
 using RMS.Data;
 using RMS.Common;
-using RMS.Business;
 using POS.Business;
 
 namespace POS.Data

@@ -3,7 +3,6 @@ using System.Runtime.Serialization;
 using ProtoBuf;
 using RMS.Data;
 using RMS.Common;
-using RMS.Common.DataSources;
 using POS.Business;
 
 namespace POS.Data

@@ -6,7 +6,6 @@ using System.Net.Sockets;
 using System.Threading;
 using Shark;
 using Shark.Components;
-using Shark.Core;
 using Shark.Net;
 using Shark.Net.Protocols;
 using Shark.Runtime;
@@ -952,7 +951,7 @@ namespace POS.Net
             clientID,
             RMSCommunicator.PrimarySessionID
           ),
-          ref connection
+          out connection
         );
 
         while(!asoState.IsCompleted && (DateTime.UtcNow - startTime).TotalMilliseconds <= 5000)

@@ -1,8 +1,8 @@
+using POS.Business;
 using POS.Data;
 using POS.Net;
 using Shark;
 using Shark.Net;
-using Shark.Net.Http;
 using System.Linq;
 using RMS.Data;
 using RMS.Net;

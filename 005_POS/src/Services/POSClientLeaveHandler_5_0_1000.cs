@@ -2,7 +2,6 @@ using System.Net;
 using POS.Net;
 using Shark;
 using Shark.Net;
-using Shark.Net.Http;
 
 namespace POS.Services
 {

@@ -1,7 +1,6 @@
 using POS.Net;
 using Shark;
 using Shark.Net;
-using Shark.Net.Http;
 
 namespace POS.Services
 {

@@ -24,7 +24,7 @@ namespace POS.Services
       {
         var order = data.Order;
 
-        if(!client.HasLocks(order.Table)
+        if(!Common.HostHelper.ClientHasLocks(client, order.Table)
           || order.IsDelivering
           || !staff.IsAny(StaffPermissions.AddOrderedItem))
           return null;

@@ -25,7 +25,7 @@ namespace POS.Services
 
 			return Host.LockDataSynchronization(() =>
 			{
-				if (!client.HasLocks(data.Order?.Table) || !staff.IsAny(StaffPermissions.Cash))
+				if (!Common.HostHelper.ClientHasLocks(client, data.Order?.Table) || !staff.IsAny(StaffPermissions.Cash))
 					return null;
 
 				UInt64 waID = (UInt64)(data.Order?.Table.GroupID ?? 0);

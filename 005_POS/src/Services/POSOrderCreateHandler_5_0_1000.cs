@@ -24,7 +24,7 @@ public class POSOrderCreateHandler_5_0_1000 : Net.POSPrivateLanServiceHandler <D
     return Net.Host.LockDataSynchronization(() => {
       // Tables in an online-only group refuse orders from here. The lock and permission checks run
       // inside the sync lock, so they hold until the queue step.
-      if (!client.HasLocks(data.Table) || !staff.IsAll(StaffPermissions.CanOrder) || (data.Table.Group?.IsOnlineOnly ?? false)) return null;
+      if (!Common.HostHelper.ClientHasLocks(client, data.Table) || !staff.IsAll(StaffPermissions.CanOrder) || (data.Table.Group?.IsOnlineOnly ?? false)) return null;
       var now = RMSTime.UtcNow; var creationTime = now.AddHours(Settings.TimeZoneOffset);
       // Fees applied to this order
       var fees = data.Items == null || data.Items.Length == 0 ? new AppliedFee[0] : Common.HostHelper.GetApplyingFeesAt(creationTime, FeeTypes.PerItemOrder);

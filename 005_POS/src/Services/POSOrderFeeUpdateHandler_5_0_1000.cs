@@ -32,7 +32,7 @@ public class POSOrderFeeUpdateHandler_5_0_1000 : Net.POSPrivateLanServiceHandler
       // The old and new combined fees are kept only for the log text, in the form "old -> new".
       var oFees = new AppliedFee() + data.Order.ExtraFee + data.Order.Discount;
       var table = data.Order.Table;
-      if (!client.HasLocks(table)) {
+      if (!Common.HostHelper.ClientHasLocks(client, table)) {
         return null;
       } else {
         var target = data.Order.CloneData();

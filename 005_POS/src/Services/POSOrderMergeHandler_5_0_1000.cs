@@ -25,7 +25,7 @@ public class POSOrderMergeHandler_5_0_1000 : Net.POSPrivateLanServiceHandler<Dat
     // The items are read before the lock is taken, so the loop below uses that snapshot.
     var items = data.Source.Items;
     return Net.Host.LockDataSynchronization(() => {
-      if (!client.HasLocks(data.Source.Table, data.Target.Table) || data.Source.IsDelivering || data.Target.IsDelivering) return null;
+      if (!Common.HostHelper.ClientHasLocks(client, data.Source.Table, data.Target.Table) || data.Source.IsDelivering || data.Target.IsDelivering) return null;
       if (data.Source.IsOnline && data.Target.IsOnline) {
         if (!staff.IsAny(StaffPermissions.CanOrderDelivery)) return null;
         if (data.Target.IsWaiting != data.Source.IsWaiting) return null;

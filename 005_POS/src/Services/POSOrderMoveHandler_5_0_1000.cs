@@ -23,7 +23,7 @@ public class POSOrderMoveHandler_5_0_1000 : Net.POSPrivateLanServiceHandler<Data
     if (!Net.Synchronizer.Ready || !data.IsValid) return null;
     var items = data.Order.Items;
     return Net.Host.LockDataSynchronization(() => {
-      if (!client.HasLocks(data.From, data.To) || data.Order.IsDelivering) return null;
+      if (!Common.HostHelper.ClientHasLocks(client, data.From, data.To) || data.Order.IsDelivering) return null;
       // An order may go to an online table only from an online table.
       if (data.To.IsOnline && !data.From.IsOnline) return null;
       if (data.Order.IsOnline) {

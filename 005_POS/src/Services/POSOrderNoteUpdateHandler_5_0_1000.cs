@@ -17,7 +17,7 @@ public class POSOrderNoteUpdateHandler_5_0_1000 : Net.POSPrivateLanServiceHandle
   /// </summary>
   protected override OrderData Process(Business.Staff staff, int client, Data.OrderNoteUpdateData data) {
     return Net.Host.LockDataSynchronization(() => {
-      if (!Net.Synchronizer.Ready || !data.IsValid || !staff.IsAny(StaffPermissions.CanOrder) || !client.HasLocks(data.Order.Table)) return null;
+      if (!Net.Synchronizer.Ready || !data.IsValid || !staff.IsAny(StaffPermissions.CanOrder) || !Common.HostHelper.ClientHasLocks(client, data.Order.Table)) return null;
       if (data.Order.IsOnline) return null;
       var target = RMSDataCache<OrderData>.RetriveClone(data.Order.ID);
       target.NoteText = data.NoteText;

@@ -25,7 +25,7 @@ namespace POS.Services
 
             return Host.LockDataSynchronization(() =>
                 {
-                    if (!POS.Common.Extensions.HasLocks(client, new[] { data.Source, data.Target })
+                    if (!Common.HostHelper.ClientHasLocks(client, new[] { data.Source, data.Target })
                         || !staff.IsAny(StaffPermissions.General)
                         || (data.Source.Group?.IsOnlineOnly ?? false)
                         || (data.Target.Group?.IsOnlineOnly ?? false)
@@ -44,7 +44,7 @@ namespace POS.Services
                         //
                         target = OrderData.Create(Identification<OrderData>.GenerateUniqueIdentifier(),
                             data.Target.ID,
-                            HostHelper.GetApplyingFeesAt(RMSTime.UtcNow.AddHours(Configuration.TimeZoneOffset)),
+                            HostHelper.GetApplyingFeesAt(RMSTime.UtcNow.AddHours(Configuration.TimeZoneOffset), FeeTypes.PerOrder),
                             null,
                             null,
                             staff.ID,

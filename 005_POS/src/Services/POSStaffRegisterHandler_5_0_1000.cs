@@ -6,7 +6,6 @@ using POS.Net;
 using POS.Runtime;
 using Shark.Net;
 using Shark.Runtime;
-using RMS.Architecture;
 using RMS.Common;
 using RMS.Data;
 using RMS.Net;
@@ -14,7 +13,6 @@ using RMS.Runtime;
 using RMS.Security;
 using Shark.Utilities;
 using System.Linq;
-using Shark.DataAccess;
 
 namespace POS.Services
 {

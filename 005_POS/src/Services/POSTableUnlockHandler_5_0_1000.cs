@@ -9,7 +9,6 @@ using RMS.Data;
 using RMS.Net;
 using RMS.Runtime;
 using Shark.Utilities;
-using Shark.DataAccess;
 
 namespace POS.Services
 {

@@ -54,7 +54,7 @@ namespace POS.Services
                     // Any item that cannot be edited aborts the whole request before anything is
                     // queued, because every change so far sits only on clones held in the local
                     // dictionaries.
-                    if ( !item.IsValid || item.Order == null || !item.Order.IsValid || !client.HasLocks(item.Order.Table) || (item.Order.State & RMS.Data.OrderStates.QontractBlocked) > 0 ) return null; // Must be editable
+                    if ( !item.IsValid || item.Order == null || !item.Order.IsValid || !Common.HostHelper.ClientHasLocks(client, item.Order.Table) || (item.Order.State & RMS.Data.OrderStates.QontractBlocked) > 0 ) return null; // Must be editable
                     
                     // Staff with delete permission always cancel outright. Other staff cancel only
                     // within the allowed period, and past it the item is moved to the destination
@@ -315,7 +315,7 @@ namespace POS.Services
 
                     // Orders without a table cannot be edited here, and neither can blocked
                     // orders.
-                    if( !(data.IsValid && client.HasLocks(data.Item.Order.Table) && (data.Item.Order.State & RMS.Data.OrderStates.QontractBlocked) <= 0) || data.Item.Order.TableID == 0 ) return null; // Editable?
+                    if( !(data.IsValid && Common.HostHelper.ClientHasLocks(client, data.Item.Order.Table) && (data.Item.Order.State & RMS.Data.OrderStates.QontractBlocked) <= 0) || data.Item.Order.TableID == 0 ) return null; // Editable?
 
                     // Staff does not hold modification permission?
                     if( data.Item.IsOnline ) // Online order
@@ -444,7 +444,7 @@ namespace POS.Services
 					if ( updatedData.ContainsKey(data.Item.ID) ) continue;
                     
                     // Should be editable
-                    if( !(client.HasLocks(data.Item.Order.Table) && data.IsValid && !data.Item.Order.IsDelivering) || data.Item.Order.TableID == 0 )
+                    if( !(Common.HostHelper.ClientHasLocks(client, data.Item.Order.Table) && data.IsValid && !data.Item.Order.IsDelivering) || data.Item.Order.TableID == 0 )
                         return null;
 
                     // Staff does not hold modification permission?
@@ -568,7 +568,7 @@ namespace POS.Services
                         {
                             var note = Shark.Runtime.Cache<UInt64, RMS.Data.NoteData>.Retrive(index);
 
-                            if (note != null && note.LastUpdate < oldestTime)
+                            if ((object)note != null && note.LastUpdate < oldestTime)
                             {
                                 oldestIndex = index;
                                 oldestTime = note.LastUpdate;
@@ -625,7 +625,7 @@ namespace POS.Services
 
                     // Blocked orders and orders without a table are refused, and so are invalid
                     // updates.
-                    if( !(data.IsValid && client.HasLocks(data.Item.Order.Table) && (data.Item.Order.State & RMS.Data.OrderStates.QontractBlocked) <= 0) || data.Item.Order.TableID == 0 ) return null; // Editable?
+                    if( !(data.IsValid && Common.HostHelper.ClientHasLocks(client, data.Item.Order.Table) && (data.Item.Order.State & RMS.Data.OrderStates.QontractBlocked) <= 0) || data.Item.Order.TableID == 0 ) return null; // Editable?
 
                     // Staff does not hold modification permission?
                     if( data.Item.IsOnline ) // Online order

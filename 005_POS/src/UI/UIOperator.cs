@@ -225,7 +225,7 @@ namespace POS.UI
           }
           else
           {
-            InitializationMessage = RMSCommunicator.IsLoggingIn ? UIInitializationMessages.BusinessLogingIn : UIInitializationMessages.SearchingForHost;
+            InitializationMessage = RMSCommunicator.IsLoggingIn ? UIInitializationMessages.AcquiringCredentialFromServer : UIInitializationMessages.SearchingForHost;
           }
         }
       }

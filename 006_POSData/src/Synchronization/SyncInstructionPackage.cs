@@ -2,6 +2,7 @@ namespace POS.Data.Synchronization
 {
     using ProtoBuf;
     using Shark.Runtime.Serialization;
+    using Serializer = Shark.Runtime.Serialization.Serializer;
     using System;
     using System.IO;
     using System.Runtime.Serialization;
