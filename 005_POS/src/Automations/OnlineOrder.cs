@@ -75,7 +75,7 @@ namespace POS.Automations
 
         public static bool RemoveInformation(ulong orderID)
         {
-            return Cache<string, DateTime>.Delete("online-" + orderID);
+            return Cache<string, DateTime>.Delete("rms-state:online-" + orderID);
         }
 
         private static List<ulong> Tables = new List<ulong>();

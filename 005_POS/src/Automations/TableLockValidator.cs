@@ -45,7 +45,7 @@ namespace POS.Automations
                             // The Locker value is parsed as a client number, and that client is
                             // asked whether it still holds the lock. Only when neither check holds
                             // is the lock cleared.
-                            if (Table._HasAllLocks(table) || Host.Request<bool>(int.Parse(table.Locker), "POS.Table.HasLock_5_0_1000", Table.Get(table.ID), false))
+                            if (Table._HasAllLocks(table) || Host.Request<bool>(int.Parse(table.Locker), "POS.Table.HasLock_5_0_1000", (POS.Data.Identifier)Table.Get(table.ID), false))
                                 return;
 
                             table.Locker = null;
@@ -81,7 +81,7 @@ namespace POS.Automations
                         if (_table == null)
                             continue;
 
-                        TableData[] response = Client.RequestRMS<Table[], TableData[]>("POS.Table.Unlock_5_0_1000", new Table[] { _table });
+                        TableData[] response = Client.RequestRMS<POS.Data.Identifier[], TableData[]>("POS.Table.Unlock_5_0_1000", new POS.Data.Identifier[] { _table });
                     }
                 }
 

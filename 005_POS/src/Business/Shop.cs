@@ -52,6 +52,9 @@ namespace POS.Business
 
                 Parallel.MaxNumberOfQueueProcessingThreads = 100u;
                 Server<Fat>.LoopbackTestEnabled = false;
+                // The terminal serves its own local services on 2802 and falls back to the next
+                // port; the others are the central server's ports, which RMSCommunicator tries.
+                Server<Fat>.Ports = new int[] { 2802, 2017, 1805, 2801, 2803, 2804, 80, 88, 8080 };
 
                 System.Threading.ThreadPool.SetMinThreads(1, 100);
                 

@@ -316,7 +316,8 @@ namespace POS.Business
 			}
 			set
 			{
-				value?.Login(value?.Data?.Password);
+				if (value == null) _Current?.Logout();
+				else value.Login(value.Data?.Password);
 			}
 		}
 

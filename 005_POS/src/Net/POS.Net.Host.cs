@@ -155,7 +155,7 @@ namespace POS.Net
           result[id] = SynchronizationContractAttribute.Get(id).LastDataModifiedUtc;
 
         result[Data.DataTypes.Configuration] = Business.Configuration.LastUpdate;
-        result[Data.DataTypes.Table] = Business.Table.LastLockModifiedUtc;
+        result[Data.DataTypes.TablesLockState] = Business.Table.LastLockModifiedUtc;
 
         return result;
       }
@@ -637,7 +637,7 @@ namespace POS.Net
           {
             if((_StaffID_2_ClientID_LU.ContainsKey(staff.ID) ? _StaffID_2_ClientID_LU[staff.ID] : clientID) != clientID)
             {
-              RequestASync<bool>(_StaffID_2_ClientID_LU[staff.ID], "POS.Staff.Logout_5_0_1000", staff, false);
+              RequestASync<bool>(_StaffID_2_ClientID_LU[staff.ID], "POS.Staff.Logout_5_0_1000", (Identifier)staff, false);
 
               var oldClientID = _StaffID_2_ClientID_LU[staff.ID];
               _StaffID_2_ClientID_LU.Remove(staff.ID);

@@ -33,7 +33,7 @@ namespace POS.Services
                     var clone = t.CloneData();
                     if ((t.Locker != null) && t.Locker != clientID.ToString())
                    {
-                        if (Host.Request<bool>(int.Parse(clone.Locker), "POS.Table.HasLock_5_0_1000", t, false)) 
+                        if (Host.Request<bool>(int.Parse(clone.Locker), "POS.Table.HasLock_5_0_1000", (Identifier)t, false)) 
                             continue;
                    }
                   
