@@ -31,7 +31,7 @@ namespace Tests
         [Fact]
         public void HelloWorld_answers_a_request_over_Fox()
         {
-            TestHost.Start();
+            TestHost.StartFox();
 
             Assert.Equal(RequestResult.OK, Communicator.Request("127.0.0.1", TestHost.FoxPort, HelloWorld, " Ann ", out string answer));
             Assert.Equal("Hello Ann!", answer);

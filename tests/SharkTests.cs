@@ -12,6 +12,7 @@ using Xunit;
 
 [assembly: SharkService("Tests.Greet", typeof(Tests.GreetHandler))]
 [assembly: SharkAutomation(typeof(Tests.Ticker))]
+[assembly: TestCollectionOrderer("Tests.LayerOrderer", "Tests")]
 
 namespace Tests
 {

@@ -13,7 +13,7 @@ namespace Tests
 {
     /// <summary>
     /// One process-wide setup for all tests: a fresh data folder, a Fat server on the first free
-    /// port of those RMSCommunicator tries, a Fox server, and the central server at 127.0.0.1.
+    /// port of those RMSCommunicator tries, and the central server at 127.0.0.1.
     /// </summary>
     static class TestHost
     {
@@ -23,7 +23,6 @@ namespace Tests
         {
             Framework.DataDirectory = Path.Combine(Path.GetTempPath(), "pos-tests-" + Guid.NewGuid().ToString("N"));
             Server<Fat>.Ports = new[] { 2017, 1805, 2801, 2802, 2803, 2804, 80, 88, 8080 };
-            Server<Fox>.Ports = new[] { FoxPort };
             RMSCommunicator.ServerDomain = "127.0.0.1";
         }
 
@@ -36,10 +35,50 @@ namespace Tests
             return port;
         }
 
+        static bool _ShopStarted;
+
+        /// <summary>
+        /// Starts the terminal once, the way the app does, in this process's data folder.
+        /// </summary>
+        public static void StartShop()
+        {
+            if (!_ShopStarted)
+                POS.Business.Shop.Initialize(Framework.DataDirectory, Framework.DataDirectory, "127.0.0.1");
+            _ShopStarted = true;
+            Assert.True(SpinWait.SpinUntil(() => Server<Fat>.IsAcceptingSocket && POS.Net.Host._Singleton.IsRunning, 20000));
+        }
+
         public static void Start()
         {
             Framework.Start();
-            Assert.True(SpinWait.SpinUntil(() => Server<Fat>.IsAcceptingSocket && Server<Fox>.IsAcceptingSocket, 10000));
+            Assert.True(SpinWait.SpinUntil(() => Server<Fat>.IsAcceptingSocket, 10000));
+        }
+
+        /// <summary>
+        /// Runs a Fox server too, which the terminal itself switches off.
+        /// </summary>
+        public static void StartFox()
+        {
+            Start();
+            Server<Fox>.Ports = new[] { FoxPort };
+            Assert.True(SpinWait.SpinUntil(() => Server<Fox>.IsAcceptingSocket, 10000));
+        }
+    }
+}
+
+namespace Tests
+{
+    /// <summary>
+    /// Runs the test classes layer by layer, lowest first, so that the terminal that the POS tests
+    /// start comes last in the shared process.
+    /// </summary>
+    public class LayerOrderer : Xunit.ITestCollectionOrderer
+    {
+        static readonly string[] Layers = { "SharkTests", "SharkNetTests", "RMSTests", "POSTests" };
+
+        public System.Collections.Generic.IEnumerable<Xunit.Abstractions.ITestCollection> OrderTestCollections(System.Collections.Generic.IEnumerable<Xunit.Abstractions.ITestCollection> testCollections)
+        {
+            return System.Linq.Enumerable.OrderBy(testCollections, c => System.Array.FindIndex(Layers, layer => c.DisplayName.EndsWith("." + layer)));
         }
     }
 }

@@ -7,6 +7,10 @@ using POS.Runtime;
 using POS.Services;
 using RMS.Data;
 using Shark.Components;
+using System.Runtime.CompilerServices;
+
+// The tests reach the host's helpers and the terminal's singletons
+[assembly: InternalsVisibleTo("Tests")]
 
 // Everything below is registered when Framework.Start reads the attributes of this assembly.
 
