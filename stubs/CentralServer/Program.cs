@@ -42,6 +42,7 @@ namespace CentralServer
 
             Server<Fat>.Ports = new[] { port };
             Framework.Start();
+            RegisterInstructionCodes();
             while (!Server<Fat>.IsAcceptingSocket)
                 Thread.Sleep(100);
             Console.WriteLine("Central server accepting on port " + Server<Fat>.Port + ", shop " + Shop.Current.Name);
@@ -53,6 +54,16 @@ namespace CentralServer
 
             Framework.Stop();
             return 0;
+        }
+
+        /// <summary>
+        /// The instruction codes of the terminals' packages are the ones their assembly declares;
+        /// only those are read from it, after the start, so that none of its services run here.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        static void RegisterInstructionCodes()
+        {
+            typeof(POS.Data.Synchronization.SyncRequest).Assembly.GetCustomAttributes(typeof(POS.Data.Synchronization.SyncInstructionContract), false);
         }
     }
 }
