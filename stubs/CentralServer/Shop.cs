@@ -34,6 +34,14 @@ namespace CentralServer
         public PrintingGroupData[] PrintingGroups { get; private set; }
         public CurrencyData[] Currencies { get; private set; }
         public FeeData[] Fees { get; private set; }
+        public Dictionary<string, string> Texts { get; private set; }
+        public OnlineOrderData[] OnlineOrders { get; private set; }
+        public PrintPageData[] PrintPages { get; private set; }
+
+        /// <summary>
+        /// The folder of the data file, which also holds images/, updates/ and bill-header.jpg.
+        /// </summary>
+        public static string Folder => Path.GetDirectoryName(Path.GetFullPath(_Path));
 
         /// <summary>
         /// What terminals submit, kept while the server runs.
@@ -43,6 +51,7 @@ namespace CentralServer
         public readonly Dictionary<ulong, NoteData> Notes = new Dictionary<ulong, NoteData>();
         public readonly Dictionary<ulong, PrinterData> Printers = new Dictionary<ulong, PrinterData>();
         public readonly HashSet<string> AppliedPackages = new HashSet<string>();
+        public readonly HashSet<ulong> AcceptedOnlineOrders = new HashSet<ulong>();
 
         readonly Dictionary<string, DateTime> _Sessions = new Dictionary<string, DateTime>();
 
@@ -73,6 +82,11 @@ namespace CentralServer
                 Currencies = All(root, "currency", e => CurrencyData.Create((ulong)e.Attribute("id"), (string)e.Attribute("name"), Decimal(e, "conversion"), (string)e.Attribute("format"), t, t)),
                 Fees = All(root, "fee", e => FeeData.Create((ulong)e.Attribute("id"), (string)e.Attribute("name"), Enum<FeeTypes>(e, "type"), (uint?)e.Attribute("group") ?? 0, Decimal(e, "percent"), e.Attribute("fixed") == null ? null : Price.Create(Decimal(e, "fixed")), 1, 12, 1, 31, 0, 24, WeekDays.All, t, t)),
             };
+            shop.Texts = root.Elements("text").ToDictionary(e => (string)e.Attribute("key"), e => (string)e.Attribute("value"));
+            shop.OnlineOrders = All(root, "onlineorder", e => OnlineOrderData.Create((ulong)e.Attribute("id"), (string)e.Attribute("name"), (string)e.Attribute("phone"), (string)e.Attribute("address"),
+                Price.Create(Decimal(e, "fee")), Price.Create(e.Elements("item").Sum(i => Decimal(i, "price"))), (double)e.Attribute("distance"), t.AddMinutes((double)e.Attribute("minutes")),
+                e.Elements("item").Select(i => OrderedItemData.Create(0, (ulong)e.Attribute("id"), (ulong)i.Attribute("menuitem"), (string)i.Attribute("name"), 1, Price.Create(Decimal(i, "price")), 0, 0, OrderedItemStates.Ordered, new AppliedFee[0], null, null, "", t, t)).ToArray()));
+            shop.PrintPages = All(root, "printpage", e => new PrintPageData((ulong)e.Attribute("id"), new PrintTableData { Columns = new[] { (string)e.Attribute("title") }, Rows = e.Elements("row").Select(r => (PrintTableRowData)new[] { r.Value }).ToArray() }));
             XElement c = root.Element("configuration");
             shop.Configuration = ConfigurationData.Create(shop.ID, (ulong)c.Attribute("currency"), (string)c.Attribute("format"), false, true, false,
                 (uint)c.Attribute("cancelable"), WeekDays.All, t.Date, t.Date.AddHours(23.99), (double)c.Attribute("timezone"), ".", ",", 3, (uint)c.Attribute("paperwidth"),
@@ -89,6 +103,7 @@ namespace CentralServer
                 foreach (var pair in Current.Notes) shop.Notes[pair.Key] = pair.Value;
                 foreach (var pair in Current._Sessions) shop._Sessions[pair.Key] = pair.Value;
                 shop.AppliedPackages.UnionWith(Current.AppliedPackages);
+                shop.AcceptedOnlineOrders.UnionWith(Current.AcceptedOnlineOrders);
             }
             Current = shop;
         }
