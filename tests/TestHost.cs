@@ -42,7 +42,7 @@ namespace Tests
         /// </summary>
         public static void StartShop()
         {
-            POS.Net.Client.HostSearchAddress = IPAddress.Loopback;
+            POS.Business.Shop.HostSearchAddress = IPAddress.Loopback;
             if (!_ShopStarted)
                 POS.Business.Shop.Initialize(Framework.DataDirectory, Framework.DataDirectory, "127.0.0.1");
             _ShopStarted = true;

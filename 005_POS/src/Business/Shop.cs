@@ -19,6 +19,12 @@ namespace POS.Business
     /// </summary>
     public static class Shop
     {
+        /// <summary>
+        /// Where a client that has not joined looks for its host; runs and tests on one machine
+        /// point it at 127.0.0.1.
+        /// </summary>
+        public static IPAddress HostSearchAddress { get; set; } = IPAddress.Broadcast;
+
         public static bool Initialised
         {
             get

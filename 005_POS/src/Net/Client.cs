@@ -36,12 +36,6 @@ namespace POS.Net
         /// Specifies a value to check if client is started (connected to the host) or not.
         /// </summary>
         public static bool Started { get; internal set; } = false;
-
-        /// <summary>
-        /// Where a client that has not joined looks for its host; runs and tests on one machine
-        /// point it at 127.0.0.1.
-        /// </summary>
-        public static IPAddress HostSearchAddress { get; set; } = IPAddress.Broadcast;
         /// <summary>
         /// Specifies a value to check if client is ready to use.
         /// </summary>
@@ -91,7 +85,7 @@ namespace POS.Net
 
                     Buffer.BlockCopy(new int[] { Shark.Net.Server<Shark.Net.Protocols.Fat>.Port }, 0, buffer, 0, sizeof(int));
 
-                    client.BeginSend(buffer, sizeof(int), new IPEndPoint(HostSearchAddress, 48225), BeginSendBroadCastCallback, client);
+                    client.BeginSend(buffer, sizeof(int), new IPEndPoint(Business.Shop.HostSearchAddress, 48225), BeginSendBroadCastCallback, client);
                 }
                 catch (SocketException)
                 {
