@@ -87,6 +87,15 @@ namespace POS.Business
         private static object _PopulationLocker = new object();
         private static B[] _LastPopulateResults = null;
 
+        /// <summary>
+        /// Records of one batch can share their modification time, so a snapshot built while a
+        /// batch is applied is dropped once it has been applied.
+        /// </summary>
+        static BusinessEntity()
+        {
+            DataUpdated += () => { lock (_PopulationLocker) _LastPopulateResults = null; };
+        }
+
         private static string _LastSearchQuery = null;
         private static B[] _LastSearchResults = new B[0];
         /// <summary>

@@ -1,0 +1,91 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Threading;
+using POS.Business;
+using POS.Net;
+using RMS.Security;
+using Shark.Net;
+using Shark.Net.Protocols;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace EndToEnd
+{
+    /// <summary>
+    /// Started once for the whole run: the central server replacement as a child process on
+    /// 127.0.0.1, a terminal in this process logged in as the shop (the host), and a second
+    /// terminal in an application domain of its own that joins the first as a client.
+    /// </summary>
+    public sealed class Terminals : IDisposable
+    {
+        readonly Process _Central;
+        public readonly string Root = Path.Combine(Path.GetTempPath(), "pos-e2e-" + Guid.NewGuid().ToString("N"));
+        public readonly SecondTerminal Second;
+
+        public Terminals()
+        {
+            Directory.CreateDirectory(Root);
+            string bin = Path.GetDirectoryName(typeof(Terminals).Assembly.Location), shop = Path.Combine(Root, "shop.xml");
+            File.Copy(Path.Combine(bin, "shop.xml"), shop);
+            _Central = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(bin, "CentralServer.exe") + "\" --data \"" + shop + "\"")
+            {
+                UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, WorkingDirectory = Root
+            });
+            string line;
+            while ((line = _Central.StandardOutput.ReadLine()) != null && !line.StartsWith("Central server accepting")) { }
+            Assert.NotNull(line);
+
+            Start(Path.Combine(Root, "host"));
+            Assert.True(Shop.Login("shop", "secret"));
+            Assert.True(SpinWait.SpinUntil(() => Client.Started && Table.Count >= 4 && Staff.Count >= 3, 60000));
+
+            var domain = AppDomain.CreateDomain("second terminal", null, new AppDomainSetup { ApplicationBase = bin });
+            Second = (SecondTerminal)domain.CreateInstanceAndUnwrap(typeof(SecondTerminal).Assembly.FullName, typeof(SecondTerminal).FullName);
+            Assert.True(Second.Start(Path.Combine(Root, "second")));
+        }
+
+        /// <summary>
+        /// Starts a terminal as Operator.RMSStart does, with its data in the given folder.
+        /// </summary>
+        public static void Start(string dataPath)
+        {
+            Directory.CreateDirectory(dataPath);
+            Shop.HostSearchAddress = IPAddress.Loopback;
+            Shop.Initialize(dataPath, dataPath, "127.0.0.1");
+            Assert.True(SpinWait.SpinUntil(() => Shop.Initialised && Server<Fat>.IsAcceptingSocket, 30000));
+        }
+
+        public void Dispose()
+        {
+            _Central.StandardInput.Close();
+            if (!_Central.WaitForExit(10000))
+                _Central.Kill();
+        }
+    }
+
+    [CollectionDefinition("Terminals")]
+    public class TerminalsCollection : ICollectionFixture<Terminals> { }
+
+    /// <summary>
+    /// The second terminal, driven from the tests across its application domain.
+    /// </summary>
+    public class SecondTerminal : MarshalByRefObject
+    {
+        public bool Start(string dataPath)
+        {
+            Terminals.Start(dataPath);
+            return SpinWait.SpinUntil(() => Client.Started && Table.Count >= 4 && Staff.Count >= 3, 60000);
+        }
+
+        public LoginResult StaffLogin(ulong staff, string pin) => Staff.Get(staff).Login(pin);
+
+        public bool Lock(ulong table) => Table.Get(table).Lock();
+
+        public bool Unlock(ulong table) => Table.Get(table).Unlock();
+
+        public override object InitializeLifetimeService() => null;
+    }
+}
