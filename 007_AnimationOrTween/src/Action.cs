@@ -1,15 +1,11 @@
 using System;
 using System.Collections.Generic;
-using POS.Base;
 using POS.Business;
 using POS.Net;
 using POS.UI;
 using RMS.Data;
 using RMS.Net;
-using Shark.Bool;
-using Shark.Core;
 using Shark.Runtime;
-using Shark.Str;
 using UnityEngine;
 using Staff = POS.Business.Staff;
 using Table = POS.Business.Table;

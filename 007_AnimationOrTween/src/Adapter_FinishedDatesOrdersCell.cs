@@ -1,18 +1,11 @@
 using System;
 
 using POS;
-using POS.Client;
 using POS.Business;
-using POS.Business.Report;
 
-using RMS.Client;
-using RMS.Core;
 
-using Shark.Tools;
-using Shark.Printing;
 
 using UnityEngine;
-using UnityEngine.Assertions;
 
 [Serializable]
 public class Adapter_FinishedDatesOrdersCell : Adapter

@@ -6,7 +6,6 @@ using System.Xml.Serialization;
 
 using POS.Business;
 
-using RMS.Client;
 using RMS.Data;
 
 using Shark;

@@ -4,7 +4,6 @@ using System.Linq;
 using UnityEngine;
 using POS;
 using POS.Business;
-using POS.Client;
 using RMS.Data;
 
 /// <summary>

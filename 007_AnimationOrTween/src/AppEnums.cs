@@ -2,7 +2,9 @@ public enum BarInputMode {
     None,
     Touch,
     Mouse,
-    EachItem
+    EachItem,
+    NULL = None,
+    Keyboard = None
 }
 
 /// <summary>
@@ -64,18 +66,6 @@ public enum InputType {
     CheckOutCash
 }
 
-public enum KeyType {
-    Numeric,
-    Alphabet,
-    BackSpace,
-    Space,
-    Enter,
-    Thousand,
-    Shilf,
-    SwitchAlphabet,
-    SwitchNumeric
-}
-
 public enum ListDirection {
     TopToBottom,
     BottomToTop
@@ -109,7 +99,8 @@ public enum SettingValueType {
     sBool,
     sInt,
     sFloat,
-    sList
+    sList,
+    Binary = sBool
 }
 
 public enum Stt {
@@ -117,7 +108,8 @@ public enum Stt {
     Dock,
     SumFloat,
     SumDock,
-    Mini
+    Mini,
+    Custom
 }
 
 /// <summary>
@@ -137,7 +129,8 @@ public enum TableOpState {
 public enum ToastType {
     Normal,
     KeepOn,
-    Overide
+    Overide,
+    Common = Normal
 }
 
 /// <summary>
@@ -149,5 +142,6 @@ public enum ViewState {
     Showing,
     Hiding,
     Shown,
-    Hidden
+    Hidden,
+    Uninitialized = UnInitialized
 }

@@ -4,9 +4,6 @@ using POS.Business;
 using POS.Net;
 using RMS.Data;
 using RMS.Net;
-using Shark.Bool;
-using Shark.Core;
-using Shark.Str;
 using UnityEngine;
 using Staff = POS.Business.Staff;
 

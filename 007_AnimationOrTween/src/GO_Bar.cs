@@ -1,19 +1,12 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-using POS.Client;
-using POS.Realtime;
-using POS.Client.Communication;
-using RMS.Client;
-using POS.Base.Action;
 
 using POS.Business;
 using POS.UI;
 using RMS.Data;
-using Res.POS;
 using System;
 
-using POS.Base;
 
 public class GO_Bar : StaticGraphicalObject<GO_Bar>
 {
@@ -86,7 +79,7 @@ public class GO_Bar : StaticGraphicalObject<GO_Bar>
 
     protected override void OnInit()
     {
-        base.Adapter = this.adapter;
+        Adapter = this.adapter;
         this.adapter.GO = this;
         base.Layout = this.layoutTG;
         this.layoutTG.GO = this;
@@ -130,9 +123,9 @@ public class GO_Bar : StaticGraphicalObject<GO_Bar>
         // selection stays as it was.
         for (int i = 0; i < items.Length; i++)
         {
-            if (items[i].ID == curPrintGroupID)
+            if ((long)items[i].ID == curPrintGroupID)
             {
-                adapter.curPrintGroupID = items[i].ID;
+                adapter.curPrintGroupID = (long)items[i].ID;
                 go_PrintGroups.curPrintGroup = items[i];
                 Staff.ViewPrintingGroup(items[i]);
                 break;
@@ -151,7 +144,7 @@ public class GO_Bar : StaticGraphicalObject<GO_Bar>
 
         if (gPrintingGroup != null)
         {
-            s.adapter.curPrintGroupID = gPrintingGroup.ID;
+            s.adapter.curPrintGroupID = (long)gPrintingGroup.ID;
             Staff.ViewPrintingGroup(gPrintingGroup);
             PlayerPrefs.SetString(Staff.Current.ID.ToString(), s.adapter.curPrintGroupID.ToString());
         }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using POS.UI;
 using POS.Business;
 using POS.Data;
-using SmartLocalization;
 using UnityEngine;
 using RMS.Data;
 

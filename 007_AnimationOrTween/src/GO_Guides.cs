@@ -1,6 +1,5 @@
 using POS.Business;
 using POS.Data;
-using POS.Misc;
 using UnityEngine;
 
 /// <summary>

@@ -1,7 +1,6 @@
 using POS.Business;
 using POS.Data;
 using RMS.Data;
-using POS.Misc;
 
 using UnityEngine;
 

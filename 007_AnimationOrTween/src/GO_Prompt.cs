@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Security.Cryptography;
 
 using UnityEngine;
-using RMS.Client;
 
 using RMS.Data;
 using Shark;

@@ -2,6 +2,8 @@ using UnityEngine;
 using RMS.Data;
 using POS;
 using POS.Business;
+using TablePage = MCPage<POS.Business.Table, ViewTable>;
+using MenuPage = MCPage<POS.Business.MenuItem, ViewMenu>;
 
 
 /// <summary>

@@ -217,7 +217,7 @@ public class KBBox : MonoBehaviour
 				{
 					// The fixed fee is worked out against the price, then converted with ^ into
 					// the chosen currency.
-					strDisp = (valAF.ToFixed(price) ^ cur).ToString(true);
+					strDisp = (valAF.ToFixed(price).FixedValue ^ cur).ToString(true);
 				}
 			}
 		}

@@ -4,7 +4,6 @@ using System.Text.RegularExpressions;
 using System.Collections.Generic;
 using UnityEngine;
 
-using POS.Util;
 using POS.UI;
 using RMS.Data;
 using POS.Business;
@@ -876,6 +875,7 @@ public enum KeyType
 {
 	Alphabet,		//Alphabet
 	Numeric,		//Numeric keypad
+	Number = Numeric,
 	Space,			//Space Key
 	/// <summary>
 	/// Appends "000" to the value.

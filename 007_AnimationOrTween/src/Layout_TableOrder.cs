@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using POS;
-using POS.Client;
 using POS.Business;
 using POS.Data;
 

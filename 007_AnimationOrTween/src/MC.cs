@@ -2,7 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 
-public class MC
+public static class MC
 {
 	public static Color JalmezaOrange;
 	public static Color Green;
@@ -10,7 +10,7 @@ public class MC
 	public static Color Purple;
 	public static Color Red;
 
-	public static Color mJalmezaOrange(float brightStep)
+	public static Color mJalmezaOrange(float brightStep = 0)
 	{
 		// Each brightStep adds 0.1 to every channel and alpha is forced to 1; there is no
 		// clamping, so negative steps can push channels below 0.
@@ -55,7 +55,7 @@ public class MC
 		return new Color(rr, gg, bb, 1);
 	}
 
-	public static Color ColDarker(Color c, int times)
+	public static Color ColDarker(this Color c, int times)
 	{
 		// Darkens by 0.1 per step; times = 3 on a channel of 0.5 gives 0.2, and times = 6 clamps
 		// it to 0.
@@ -66,7 +66,7 @@ public class MC
 	}
 }
 
-public class MT
+public static class MT
 {
 
 	public static void WatchObj(string name, object objA, object objB)
@@ -79,7 +79,7 @@ public class MT
 	/// direction 1, 2 and 3 select the x, y and z local axis; any other value leaves the transform
 	/// untouched, as does a null target.
 	/// </summary>
-	public static void VecPos(Transform target, int direction, float value)
+	public static void VecPos(this Transform target, int direction, float value)
 	{
 		if (target != null)
 		{
@@ -118,7 +118,7 @@ public class MT
 		}
 	}
 
-	public static void VecPos2(Transform target, float x, float y)
+	public static void VecPos2(this Transform target, float x, float y)
 	{
 		if (float.IsNaN(x))
 		{
@@ -141,7 +141,7 @@ public class MT
 		}
 	}
 
-	public static void VecAdd(Transform target, int direction, float value)
+	public static void VecAdd(this Transform target, int direction, float value)
 	{
 		if (target != null)
 		{
@@ -151,7 +151,7 @@ public class MT
 		}
 	}
 
-	public static void VecLerp(Transform target, int direction, float valTo)
+	public static void VecLerp(this Transform target, int direction, float valTo)
 	{
 		if (target != null)
 		{
@@ -255,7 +255,7 @@ public class MT
 		return sFormat + input + eFormat;
 	}
 
-	public static string LbColor(string input, Color color)
+	public static string LbColor(this string input, Color color)
 	{
 		// "[c]" makes the label ignore tint so the encoded colour shows as is, and "[-]" pops the
 		// colour before "[/c]" closes it.
@@ -292,7 +292,7 @@ public class MT
 		return orderState;
 	}
 
-	public static OrderState CheckItemState(POS.Business.OrderedItem oi)
+	public static OrderState CheckItemState(this POS.Business.OrderedItem oi)
 	{
 		// A null item counts as still processing.
 		if (oi == null) return OrderState.Orange;
@@ -407,7 +407,7 @@ public class MT
 		return (oi.State.ToString().Contains(state.ToString()));
 	}
 
-	public static string LocalizedDayOfWeek(System.DayOfWeek dow)
+	public static string LocalizedDayOfWeek(this System.DayOfWeek dow)
 	{
 		switch (dow)
 		{
@@ -429,7 +429,7 @@ public class MT
 		return "?";
 	}
 
-	public static Vector2 BotLeftToCenterPerspective(Vector2 vec)
+	public static Vector2 BotLeftToCenterPerspective(this Vector2 vec)
 	{
 		// Scales screen pixels to UI units, then shifts the origin from the bottom-left corner to
 		// the screen centre.
@@ -441,6 +441,11 @@ public class MT
 	{
 		Vector3 v3 = new Vector3(org.x, org.y, org.z);
 		return v3;
+	}
+
+	public static void VecCopy(Vector3 org, out Vector3 target)
+	{
+		target = VecClone(org);
 	}
 
 	public static string FeeLBcolor(RMS.Data.AppliedFee fee, RMS.Data.Price price)
@@ -470,12 +475,12 @@ public class MT
 		return ss;
 	}
 
-	public static DateTime CorrectTime(DateTime get)
+	public static DateTime CorrectTime(this DateTime get)
 	{
 		return get.AddHours(POS.Business.Configuration.TimeZoneOffset);
 	}
 
-	public static string TimeSpanText(DateTime get)
+	public static string TimeSpanText(this DateTime get)
 	{
 		String text = string.Empty;
 		TimeSpan ts = DateTime.Now - get;

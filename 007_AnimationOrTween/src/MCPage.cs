@@ -1,5 +1,3 @@
-using AldaFen;
-using AldaFen.POS.Network;
 using System;
 using System.Linq;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using AldaFen.POS.Network;
 using System.Collections.Generic;
 using UnityEngine;
 

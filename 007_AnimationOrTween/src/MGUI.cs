@@ -500,6 +500,12 @@ public class MGUI : MonoBehaviour
 		NewToast = true; 
 		CurToast = new AToast(gType, gDuration, gMessage); 
 	}
+	/// <summary>
+	/// The OK of an alert prompt: the alert needs no answer, and the prompt cell closes the prompt.
+	/// </summary>
+	public void AcknowledgeAlert()
+	{
+	}
 	public static void ClearToast() 
 	{	
 		 // A zero-length toast with no NewToast flag replaces the current toast so it goes away.

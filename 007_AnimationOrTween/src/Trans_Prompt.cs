@@ -6,7 +6,6 @@ using System.Xml.Serialization;
 
 using UnityEngine;
 
-using POS.Client;
 
 using Shark;
 

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using POS.Business;
-using RMS.Client;
 using RMS.Data;
-using POS.Client;
 
 /// <summary>
 /// Drag-and-drop overlay that lets staff move, merge or split an order between two tables; opState

@@ -6,8 +6,6 @@ using RMS.Data;
 using POS.Business;
 using POS.Common;
 using UnityEngine;
-using RMS.Logic;
-using RMS.Collector;
 using POS.UI;
 
 /// <summary>
@@ -436,7 +434,7 @@ public class ViewMenu : MCPage<MenuItem, ViewMenu>
         icons[1].color = col;
         icon.color = col;
         go_TableOrder.trans.GrTransObj.SetActive(true);
-        if (GO_TableOrder.stt != GO_TableOrder.Stt.Mini) GO_TableOrder.ContentGr.SetActive(true);
+        if (GO_TableOrder.stt != Stt.Mini) GO_TableOrder.ContentGr.SetActive(true);
         // Returns to the full menu.
         DoSearchReset(null);
     }

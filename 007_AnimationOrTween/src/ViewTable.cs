@@ -6,8 +6,6 @@ using RMS.Data;
 using POS.Business;
 using POS.Common;
 using UnityEngine;
-using RMS.Logic;
-using RMS.Collector;
 using POS.UI;
 
 /// <summary>

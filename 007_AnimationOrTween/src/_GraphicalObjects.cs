@@ -74,6 +74,8 @@ public abstract class StaticGraphicalObject<T> : GraphicalObject where T : Stati
         }
     }
 
+    public static T This => s;
+
     internal static Adapter Adapter
     {
         get

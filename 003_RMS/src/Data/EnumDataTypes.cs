@@ -413,7 +413,9 @@ namespace RMS.Data
         AcceptNewOrder = Online,
         CanOrderDelivery = Online,
         CanDelivery = Online,
-        AssignDelivery = Online
+        AssignDelivery = Online,
+        // The trash table's rows are gated like the rest of the trash table (ManageTableMap).
+        Female = Manager
     }
 
     [Flags]

@@ -32,6 +32,14 @@ namespace POS.UI
 		/// <summary>
 		/// Searching for a host.
 		/// </summary>
-		SearchingForHost
+		SearchingForHost,
+		// The names the app's loading screen uses for the same messages.
+		Waiting = None,
+		Initializing = StartingUp,
+		SynchronizingWithServer = SynchronizingDataWithServer,
+		SynchronizingWithHost = SynchronizingDataWithHost,
+		StartWorking = HostIsRunning,
+		LoggingIn = AcquiringCredentialFromServer,
+		WaitingForHost = SearchingForHost
 	}
 }

@@ -24,6 +24,16 @@ namespace POS.UI
 		/// <summary>
 		/// The menu view is being displaied.
 		/// </summary>
-		MenuView
+		MenuView,
+		// The names the app's screens use for the same views.
+		Initialization = InitializationView,
+		PinPad = StaffLoginView,
+		Action = StaffLoginView,
+		Messages = BartenderView,
+		TakeOut = BartenderView,
+		KitchenBarWindow = BartenderView,
+		Bar = BartenderView,
+		Tables = TableView,
+		MenuItems = MenuView
 	}
 }
