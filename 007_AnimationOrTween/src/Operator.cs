@@ -57,6 +57,12 @@ public class Operator : MonoBehaviour
 				break;
 		}
 
+		// A central server address in the settings ("serverAddress") stands in for the fixed one;
+		// runs on one machine set it to 127.0.0.1.
+		string serverAddress = PlayerPrefs.GetString("serverAddress");
+		if (!string.IsNullOrEmpty(serverAddress))
+			ips = serverAddress;
+
 		POS.Business.Shop.Initialize(WorkPath, WorkPath, ips
          , null
         );

@@ -38,7 +38,7 @@ public class AN_NetworkInfo
 }
 
 /// <summary>
-/// Reports this machine's first IPv4 address; there is no wireless network to name.
+/// Reports this machine's first IPv4 address on the next frame; there is no wireless network to name.
 /// </summary>
 public class AndroidNativeUtility
 {
@@ -47,7 +47,7 @@ public class AndroidNativeUtility
     public void LoadNetworkInfo()
     {
         var address = Dns.GetHostAddresses(Dns.GetHostName()).FirstOrDefault(a => a.AddressFamily == AddressFamily.InterNetwork) ?? IPAddress.Loopback;
-        ActionNetworkInfoLoaded?.Invoke(new AN_NetworkInfo { IpAddress = address.ToString(), SSID = "" });
+        Engine.NextFrame(() => ActionNetworkInfoLoaded?.Invoke(new AN_NetworkInfo { IpAddress = address.ToString(), SSID = "" }));
     }
 }
 

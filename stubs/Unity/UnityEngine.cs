@@ -24,6 +24,7 @@ namespace UnityEngine
             obj._Destroyed = true;
             if (obj is GameObject go)
             {
+                lock (Engine._Objects) Engine._Objects.Remove(go);
                 go.transform.parent = null;
                 foreach (var c in go._Components) c._Destroyed = true;
             }
@@ -66,6 +67,7 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
+        internal bool _Started;
         internal readonly List<KeyValuePair<string, float>> _Invokes = new List<KeyValuePair<string, float>>();
         internal readonly List<Coroutine> _Coroutines = new List<Coroutine>();
 
@@ -114,6 +116,59 @@ namespace UnityEngine
         }
     }
 
+    /// <summary>
+    /// The engine's frame, which the player drives: Start before a behaviour's first Update, then
+    /// Update and LateUpdate on every enabled behaviour of an active game object, then the invokes
+    /// and coroutine steps that are due.
+    /// </summary>
+    internal static class Engine
+    {
+        internal static readonly List<GameObject> _Objects = new List<GameObject>();
+        static readonly Queue<Action> _NextFrame = new Queue<Action>();
+
+        internal static void NextFrame(Action action)
+        {
+            lock (_NextFrame) _NextFrame.Enqueue(action);
+        }
+
+        static MonoBehaviour[] _Behaviours()
+        {
+            lock (_Objects)
+                return _Objects.Where(o => o.activeInHierarchy).SelectMany(o => o._Components.OfType<MonoBehaviour>()).Where(b => b.enabled).ToArray();
+        }
+
+        internal static void Frame(float deltaTime)
+        {
+            Time.deltaTime = deltaTime;
+            Time.time += deltaTime;
+
+            Action[] actions;
+            lock (_NextFrame)
+            {
+                actions = _NextFrame.ToArray();
+                _NextFrame.Clear();
+            }
+            foreach (var action in actions) action();
+
+            foreach (var b in _Behaviours())
+            {
+                if (!b._Started)
+                {
+                    b._Started = true;
+                    GameObject._Call(b, "Start", null);
+                }
+                GameObject._Call(b, "Update", null);
+            }
+            foreach (var b in _Behaviours()) GameObject._Call(b, "LateUpdate", null);
+            foreach (var b in _Behaviours()) b._RunDue();
+        }
+
+        internal static void Quit()
+        {
+            foreach (var b in _Behaviours()) GameObject._Call(b, "OnApplicationQuit", null);
+        }
+    }
+
     public sealed class WaitForSeconds
     {
         internal readonly float _Seconds;
@@ -130,18 +185,22 @@ namespace UnityEngine
         {
             this.name = name;
             _Add(new Transform());
+            lock (Engine._Objects) Engine._Objects.Add(this);
         }
 
         /// <summary>
-        /// All game objects with no parent, which the engine walks each frame.
+        /// Adds a component; a behaviour is sent Awake and OnEnable at once, as the engine does.
         /// </summary>
-        internal static readonly List<GameObject> _Roots = new List<GameObject>();
-
         internal T _Add<T>(T component) where T : Component
         {
             component.gameObject = this;
             component.name = name;
             _Components.Add(component);
+            if (component is MonoBehaviour behaviour)
+            {
+                _Call(behaviour, "Awake", null);
+                if (activeInHierarchy) _Call(behaviour, "OnEnable", null);
+            }
             return component;
         }
 
@@ -190,8 +249,15 @@ namespace UnityEngine
                 var method = type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
                     .FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length == (arguments?.Length ?? 0));
                 if (method == null) continue;
-                object result = method.Invoke(target, arguments);
-                if (result is IEnumerator routine) target.StartCoroutine(routine);
+                try
+                {
+                    if (method.Invoke(target, arguments) is IEnumerator routine) target.StartCoroutine(routine);
+                }
+                catch (TargetInvocationException e)
+                {
+                    // As in the engine, an exception in a script is logged and the frame goes on.
+                    Debug.LogError(e.InnerException);
+                }
                 return true;
             }
             return false;
