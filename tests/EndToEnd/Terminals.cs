@@ -1,11 +1,18 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Threading;
 using POS.Business;
+using POS.Data;
 using POS.Net;
+using RMS.Net;
+using RMS.Runtime;
 using RMS.Security;
+using Shark;
+using Shark.Runtime;
 using Shark.Net;
 using Shark.Net.Protocols;
 using Xunit;
@@ -46,6 +53,34 @@ namespace EndToEnd
             Second = (SecondTerminal)domain.CreateInstanceAndUnwrap(typeof(SecondTerminal).Assembly.FullName, typeof(SecondTerminal).FullName);
             Assert.True(Second.Start(Path.Combine(Root, "second")));
         }
+
+        /// <summary>
+        /// Waits for the result that an ...ASync call hands to its callback.
+        /// </summary>
+        public static T Async<T>(Action<AsyncOperationCallback<T>> call)
+        {
+            var result = default(T);
+            var done = new ManualResetEvent(false);
+            call((r, state) => { result = r; done.Set(); });
+            Assert.True(done.WaitOne(60000));
+            return result;
+        }
+
+        /// <summary>
+        /// Logs the staff in on this terminal, unless it is the current one already.
+        /// </summary>
+        public static Staff LoginStaff(ulong id, string pin)
+        {
+            if (Staff.Current?.ID != id)
+                Assert.Equal(LoginResult.Succeeded, Staff.Get(id).Login(pin));
+            return Staff.Current;
+        }
+
+        /// <summary>
+        /// What the central server holds now, asked the way the terminal asks it.
+        /// </summary>
+        public static ShopData Central() => RMSCommunicator.Request<Dictionary<DataTypes, DateTime>, ShopData>("POS.Data.Get_5_1_1015",
+            Enum.GetValues(typeof(DataTypes)).Cast<DataTypes>().Distinct().ToDictionary(t => t, t => RMSTime.BeginOfTime), null);
 
         /// <summary>
         /// Starts a terminal as Operator.RMSStart does, with its data in the given folder.

@@ -93,7 +93,7 @@ namespace POS.Business
         /// </summary>
         static BusinessEntity()
         {
-            DataUpdated += () => { lock (_PopulationLocker) _LastPopulateResults = null; };
+            DataUpdated += () => { lock (_PopulationLocker) _LastPopulateDataTimeUtc = DateTime.MinValue; };
         }
 
         private static string _LastSearchQuery = null;
