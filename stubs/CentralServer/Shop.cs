@@ -57,14 +57,17 @@ namespace CentralServer
 
         static string _Path;
         static DateTime _FileTimeUtc;
+        static readonly Dictionary<string, DateTime> _Stamps = new Dictionary<string, DateTime>();
 
         public static void Load(string path)
         {
             _Path = path;
             _FileTimeUtc = File.GetLastWriteTimeUtc(path);
 
-            // Every record carries the time it was read, so a changed file reaches the terminals.
+            // Every record carries the time it was first read as it stands, so that the records
+            // that change in the file, and only they, reach the terminals again.
             DateTime t = DateTime.UtcNow;
+            DateTime T(XElement e) => _Stamps.TryGetValue(e.ToString(), out var stamp) ? stamp : (_Stamps[e.ToString()] = t);
             XElement root = XDocument.Load(path).Root;
             XElement account = root.Element("account");
             var shop = new Shop
@@ -73,14 +76,14 @@ namespace CentralServer
                 Name = (string)root.Attribute("name"),
                 Username = (string)account.Attribute("username"),
                 PasswordHash = ((string)account.Attribute("password")).ToMD5(),
-                Staffs = All(root, "staff", e => StaffData.Create((ulong)e.Attribute("id"), (string)e.Attribute("name"), (string)e.Attribute("pin"), Enum<StaffPermissions>(e, "permissions"), IDs(e, "areas"), t, t)),
-                TableGroups = All(root, "tablegroup", e => TableGroupData.Create((ulong)e.Attribute("id"), (string)e.Attribute("name"), (bool?)e.Attribute("online") ?? false, t, t)),
-                Tables = All(root, "table", e => TableData.Create((ulong)e.Attribute("id"), (string)e.Attribute("name"), (ulong)e.Attribute("group"), TableStates.Free, t, t)),
-                MenuGroups = All(root, "menugroup", e => MenuGroupData.Create((ulong)e.Attribute("id"), (string)e.Attribute("name"), t, t)),
-                MenuItems = All(root, "menuitem", e => MenuItemData.Create((ulong)e.Attribute("id"), (string)e.Attribute("sku"), (string)e.Attribute("name"), (ulong)e.Attribute("group"), (ulong)e.Attribute("printinggroup"), (bool?)e.Attribute("scalable") ?? false, Price.Create(Decimal(e, "price")), (uint?)e.Attribute("minutes") ?? 0, t, t)),
-                PrintingGroups = All(root, "printinggroup", e => PrintingGroupData.Create((ulong)e.Attribute("id"), (string)e.Attribute("name"), (string)e.Attribute("description"), t, t)),
-                Currencies = All(root, "currency", e => CurrencyData.Create((ulong)e.Attribute("id"), (string)e.Attribute("name"), Decimal(e, "conversion"), (string)e.Attribute("format"), t, t)),
-                Fees = All(root, "fee", e => FeeData.Create((ulong)e.Attribute("id"), (string)e.Attribute("name"), Enum<FeeTypes>(e, "type"), (uint?)e.Attribute("group") ?? 0, Decimal(e, "percent"), e.Attribute("fixed") == null ? null : Price.Create(Decimal(e, "fixed")), 1, 12, 1, 31, 0, 24, WeekDays.All, t, t)),
+                Staffs = All(root, "staff", e => StaffData.Create((ulong)e.Attribute("id"), (string)e.Attribute("name"), (string)e.Attribute("pin"), Enum<StaffPermissions>(e, "permissions"), IDs(e, "areas"), T(e), T(e))),
+                TableGroups = All(root, "tablegroup", e => TableGroupData.Create((ulong)e.Attribute("id"), (string)e.Attribute("name"), (bool?)e.Attribute("online") ?? false, T(e), T(e))),
+                Tables = All(root, "table", e => TableData.Create((ulong)e.Attribute("id"), (string)e.Attribute("name"), (ulong)e.Attribute("group"), TableStates.Free, T(e), T(e))),
+                MenuGroups = All(root, "menugroup", e => MenuGroupData.Create((ulong)e.Attribute("id"), (string)e.Attribute("name"), T(e), T(e))),
+                MenuItems = All(root, "menuitem", e => MenuItemData.Create((ulong)e.Attribute("id"), (string)e.Attribute("sku"), (string)e.Attribute("name"), (ulong)e.Attribute("group"), (ulong)e.Attribute("printinggroup"), (bool?)e.Attribute("scalable") ?? false, Price.Create(Decimal(e, "price")), (uint?)e.Attribute("minutes") ?? 0, T(e), T(e))),
+                PrintingGroups = All(root, "printinggroup", e => PrintingGroupData.Create((ulong)e.Attribute("id"), (string)e.Attribute("name"), (string)e.Attribute("description"), T(e), T(e))),
+                Currencies = All(root, "currency", e => CurrencyData.Create((ulong)e.Attribute("id"), (string)e.Attribute("name"), Decimal(e, "conversion"), (string)e.Attribute("format"), T(e), T(e))),
+                Fees = All(root, "fee", e => FeeData.Create((ulong)e.Attribute("id"), (string)e.Attribute("name"), Enum<FeeTypes>(e, "type"), (uint?)e.Attribute("group") ?? 0, Decimal(e, "percent"), e.Attribute("fixed") == null ? null : Price.Create(Decimal(e, "fixed")), 1, 12, 1, 31, 0, 24, WeekDays.All, T(e), T(e))),
             };
             shop.Texts = root.Elements("text").ToDictionary(e => (string)e.Attribute("key"), e => (string)e.Attribute("value"));
             shop.OnlineOrders = All(root, "onlineorder", e => OnlineOrderData.Create((ulong)e.Attribute("id"), (string)e.Attribute("name"), (string)e.Attribute("phone"), (string)e.Attribute("address"),
@@ -90,9 +93,9 @@ namespace CentralServer
             XElement c = root.Element("configuration");
             shop.Configuration = ConfigurationData.Create(shop.ID, (ulong)c.Attribute("currency"), (string)c.Attribute("format"), false, true, false,
                 (uint)c.Attribute("cancelable"), WeekDays.All, t.Date, t.Date.AddHours(23.99), (double)c.Attribute("timezone"), ".", ",", 3, (uint)c.Attribute("paperwidth"),
-                shop.Name, (string)c.Attribute("address"), Enum<PrintOptions>(c, "print"), (string)c.Attribute("language"), (string)c.Attribute("footer"), new Colour(255, 255, 255, 255), t, t);
+                shop.Name, (string)c.Attribute("address"), Enum<PrintOptions>(c, "print"), (string)c.Attribute("language"), (string)c.Attribute("footer"), new Colour(255, 255, 255, 255), T(c), T(c));
 
-            foreach (var printer in All(root, "printer", e => PrinterData.Create((ulong)e.Attribute("id"), (string)e.Attribute("name"), IDs(e, "groups"), IDs(e, "areas"), (uint)e.Attribute("width"), (bool?)e.Attribute("default") ?? false, t, t)))
+            foreach (var printer in All(root, "printer", e => PrinterData.Create((ulong)e.Attribute("id"), (string)e.Attribute("name"), IDs(e, "groups"), IDs(e, "areas"), (uint)e.Attribute("width"), (bool?)e.Attribute("default") ?? false, T(e), T(e))))
                 shop.Printers[printer.ID] = printer;
 
             // Orders and sessions outlive a reload of the data file.

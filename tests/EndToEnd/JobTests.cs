@@ -1,7 +1,9 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using POS.Business;
+using POS.Data;
 using RMS.Data;
 using RMS.Security;
 using Xunit;
@@ -40,6 +42,7 @@ namespace EndToEnd
             Assert.True(table.AddItems(new[] { OrderingItem.Create(1, null, null, 1, "") }));
             var order = table.Order;
             Assert.NotNull(order);
+            Assert.True(SpinWait.SpinUntil(() => !table.IsLocked, 10000));
             Assert.True(table.AddItems(new[] { OrderingItem.Create(3, null, null, 2, "no onions") }));
             Assert.Equal(order.ID, table.Order.ID);
             Assert.Equal(new ulong[] { 1, 3 }, OrderedItem.Get(order).Select(i => i.MenuItemID).OrderBy(id => id));
@@ -49,15 +52,15 @@ namespace EndToEnd
                 var central = Terminals.Central();
                 return central?.Orders?.Any(o => o.ID == order.ID) == true && central.OrderedItems?.Count(i => i.OrderID == order.ID) == 2;
             }, 60000));
+            Assert.True(SpinWait.SpinUntil(() => !table.IsLocked, 10000));
+            Assert.True(order.Cancel());
         }
 
         [Fact]
         public void A_checked_out_order_frees_its_table_and_is_listed_among_the_finished_orders()
         {
-            Terminals.LoginStaff(1, "1111");
+            var order = NewOrder(3, 2);
             var table = Table.Get(3);
-            Assert.True(table.AddItems(new[] { OrderingItem.Create(2, null, null, 1, "") }));
-            var order = table.Order;
 
             Assert.True(order.Checkout(false));
             Assert.True(SpinWait.SpinUntil(() => table.Order == null, 10000));
@@ -67,6 +70,124 @@ namespace EndToEnd
             var finished = FinishedOrder.Get(day, 100, 0).Single(f => f.Order.ID == order.ID);
             Assert.Equal(3.30M, finished.Order.CheckoutPrice.Value); // with the shop's 10% service fee
             Assert.True(finished.Reprint());
+        }
+
+        static Order NewOrder(ulong table, params ulong[] menuItems)
+        {
+            Terminals.LoginStaff(1, "1111");
+            var t = Table.Get(table);
+            Assert.True(t.AddItems(menuItems.Select(id => OrderingItem.Create(id, null, null, 1, "")).ToArray()));
+            // The order screen holds the table's lock while the order is changed.
+            Assert.True(SpinWait.SpinUntil(() => !t.IsLocked, 10000));
+            Assert.True(t.Lock());
+            return t.Order;
+        }
+
+        static OrderedItem Item(Order order, ulong menuItem) => OrderedItem.Get(order).First(i => i.MenuItemID == menuItem && !i.IsCanceled);
+
+        [Fact]
+        public void The_shops_data_texts_and_bill_header_reach_the_terminal_and_a_change_on_the_server_follows()
+        {
+            Assert.Equal(3, Staff.Count);
+            Assert.Equal(new[] { "D1", "T1", "T2", "T3" }, Table.Search(null).Where(t => t.ID != 0).Select(t => t.Name).OrderBy(n => n));
+            Assert.Equal(2, MenuGroup.Count);
+            Assert.Equal(4, MenuItem.Count);
+            Assert.Equal(1, Fee.Count);
+            Assert.Equal("EUR", Currency.DefaultCurrency.Name);
+            Assert.Equal(2, Printer.Count);
+            Assert.Equal("Demo Restaurant", Configuration.ShopName);
+            Assert.True(SpinWait.SpinUntil(() => RMS.Common.Language.Get("print-label-total") == "Total", 30000));
+            Assert.True(SpinWait.SpinUntil(() => File.Exists(Path.Combine(Shark.Framework.DataDirectory, "templates", "bill-header.jpg")), 30000));
+
+            string shop = Path.Combine(_Terminals.Root, "shop.xml");
+            File.WriteAllText(shop, File.ReadAllText(shop).Replace("name=\"Soup\"", "name=\"Soup of the day\""));
+            Assert.True(SpinWait.SpinUntil(() => MenuItem.Get(3).Name == "Soup of the day", 60000));
+        }
+
+        [Fact]
+        public void Staff_and_menu_images_load_from_the_server()
+        {
+            Assert.True(SpinWait.SpinUntil(() => Staff.Get(1).ImageLoaded && Staff.Get(1).ImageData?.Length > 0 && MenuItem.Get(1).ImageData?.Length > 0, 30000));
+        }
+
+        [Fact]
+        public void Ordered_items_are_cancelled_and_their_fee_note_and_scale_updated()
+        {
+            var order = NewOrder(1, 1, 2, 4);
+            OrderedItem tea = Item(order, 1), coffee = Item(order, 2), rice = Item(order, 4);
+
+            Assert.True(Terminals.Async<bool>(cb => OrderedItem.CancelASync(cb, null, coffee)));
+            Assert.True(SpinWait.SpinUntil(() => coffee.IsCanceled, 10000));
+
+            Assert.True(Terminals.Async<bool>(cb => OrderedItem.UpdateFeeASync(cb, null, new OrderedItemUpdateData(tea, AppliedFee.Create(Price.Create(1M)), null))));
+            Assert.True(Terminals.Async<bool>(cb => OrderedItem.UpdateNoteASync(new[] { new OrderedItemUpdateData(tea, "very hot") }, cb, null)));
+            Assert.True(OrderedItem.UpdateScale(new OrderedItemUpdateData(rice, 0.5M)));
+            Assert.True(SpinWait.SpinUntil(() => tea.ExtraFee?.FixedValue?.Value == 1M && tea.NoteText == "Very Hot" && rice.Scale == 0.5M, 10000));
+
+            Assert.True(order.Cancel());
+        }
+
+        [Fact]
+        public void An_order_takes_a_fee_and_a_note_and_a_cancelled_order_frees_its_table()
+        {
+            var order = NewOrder(1, 3);
+
+            Assert.True(Terminals.Async<bool>(cb => order.UpdateASync(AppliedFee.Create(10M), AppliedFee.Create(Price.Create(-1M)), cb)));
+            Assert.True(Terminals.Async<bool>(cb => order.UpdateASync("window seat", cb)));
+            Assert.True(SpinWait.SpinUntil(() => order.ExtraFee?.PercentageValue == 10M && order.Discount?.FixedValue?.Value == -1M && order.NoteText == "window seat", 10000));
+
+            Assert.True(order.Cancel());
+            Assert.True(SpinWait.SpinUntil(() => Table.Get(1).Order == null, 10000));
+        }
+
+        [Fact]
+        public void Orders_move_split_and_merge_between_tables()
+        {
+            var order = NewOrder(1, 1, 3);
+            Table t1 = Table.Get(1), t3 = Table.Get(3);
+
+            Assert.True(t1.MoveOrderTo(t3));
+            Assert.True(SpinWait.SpinUntil(() => t1.Order == null && t3.Order?.ID == order.ID, 10000));
+
+            Assert.True(SpinWait.SpinUntil(() => !t1.IsLocked && !t3.IsLocked, 10000));
+            Assert.True(t3.SplitOrderTo(t1, new[] { Item(order, 3) }));
+            Assert.True(SpinWait.SpinUntil(() => t1.Order != null && OrderedItem.Get(t1.Order).Length == 1 && OrderedItem.Get(t3.Order).Length == 1, 10000));
+
+            Assert.True(SpinWait.SpinUntil(() => !t1.IsLocked && !t3.IsLocked, 10000));
+            Assert.True(t1.MergeOrderTo(t3));
+            Assert.True(SpinWait.SpinUntil(() => t1.Order == null && OrderedItem.Get(t3.Order).Length == 2, 10000));
+
+            Assert.True(SpinWait.SpinUntil(() => !t1.IsLocked && !t3.IsLocked, 10000));
+            Assert.True(t3.Order.Cancel());
+        }
+
+        [Fact]
+        public void The_bar_marks_items_as_processing_then_served_and_views_a_printing_group()
+        {
+            var order = NewOrder(1, 1, 2);
+            var items = OrderedItem.Get(order);
+            Terminals.LoginStaff(3, "3333");
+
+            Assert.True(Staff.ViewPrintingGroup(PrintingGroup.Get(1)));
+            Assert.True(Terminals.Async<bool>(cb => OrderedItem.MarkAsProcessingASync(cb, null, items)));
+            Assert.True(SpinWait.SpinUntil(() => items.All(i => i.IsProccessing), 10000));
+            Assert.True(Terminals.Async<bool>(cb => OrderedItem.MarkAsServedASync(cb, null, items)));
+            Assert.True(SpinWait.SpinUntil(() => items.All(i => i.IsServed), 10000));
+            Terminals.LoginStaff(1, "1111");
+            Assert.True(Table.Get(1).Lock());
+
+            Assert.True(order.Checkout(false));
+        }
+
+        [Fact]
+        public void A_staffs_gross_amount_counts_the_orders_they_checked_out()
+        {
+            var anna = Terminals.LoginStaff(1, "1111");
+            var before = Terminals.Async<Price>(cb => anna.GetTodayGrossAmountASync(cb)).Value;
+
+            Assert.True(NewOrder(1, 3).Checkout(false));
+            // 6.50 and the 10% service fee
+            Assert.True(SpinWait.SpinUntil(() => Terminals.Async<Price>(cb => anna.GetTodayGrossAmountASync(cb)).Value >= before + 7.15M, 60000));
         }
     }
 }

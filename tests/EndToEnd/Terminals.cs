@@ -89,6 +89,8 @@ namespace EndToEnd
         {
             Directory.CreateDirectory(dataPath);
             Shop.HostSearchAddress = IPAddress.Loopback;
+            // Synchronisation cycles of 5 s instead of a minute.
+            RMS.Common.GlobalSettings.SynchronizationDelay = 5;
             Shop.Initialize(dataPath, dataPath, "127.0.0.1");
             Assert.True(SpinWait.SpinUntil(() => Shop.Initialised && Server<Fat>.IsAcceptingSocket, 30000));
         }

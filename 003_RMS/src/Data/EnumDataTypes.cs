@@ -279,7 +279,7 @@ namespace RMS.Data
         Queued = Ordered,
         Free = FeeApplied,
         // Items in these states are no longer shown
-        HiddenStatesMask = Moved | Lost
+        HiddenStatesMask = Lost
     }
 
     public enum PaymentActions

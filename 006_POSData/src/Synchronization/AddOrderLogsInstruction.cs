@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.Serialization;
 using ProtoBuf;
 using RMS.Data;
@@ -20,10 +21,11 @@ namespace POS.Data.Synchronization
 
         /// <summary>
         /// Called with no arguments, this gives an empty array. An explicit null array stays null.
+        /// Null entries, the logs that a caller adds only under a condition, are left out.
         /// </summary>
         public AddOrderLogsInstruction(params OrderLog[] logs)
         {
-            Logs = logs;
+            Logs = logs?.Where(log => log != null).ToArray();
         }
 
         /// <summary>
