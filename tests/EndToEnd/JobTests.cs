@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using POS.Business;
 using POS.Data;
+using RMS.Net;
 using RMS.Data;
 using RMS.Security;
 using Xunit;
@@ -14,6 +15,7 @@ namespace EndToEnd
     /// The terminal's jobs, driven through the calls the app's screens make.
     /// </summary>
     [Collection("Terminals")]
+    [TestCaseOrderer("EndToEnd.DeclarationOrder", "EndToEnd")]
     public class JobTests
     {
         readonly Terminals _Terminals;
@@ -30,6 +32,21 @@ namespace EndToEnd
 
             Assert.True(ben.Logout());
             Assert.Null(Staff.Current);
+        }
+
+        [Fact]
+        public void A_table_locked_by_one_client_is_refused_to_another_and_freed_by_its_unlock()
+        {
+            Terminals.LoginStaff(1, "1111");
+            Assert.Equal(LoginResult.Succeeded, _Terminals.Second.StaffLogin(2, "2222"));
+            var table = Table.Get(1);
+
+            Assert.True(table.Lock());
+            Assert.False(_Terminals.Second.Lock(1));
+
+            Assert.True(table.Unlock());
+            Assert.True(_Terminals.Second.Lock(1));
+            Assert.True(_Terminals.Second.Unlock(1));
         }
 
         [Fact]
@@ -188,6 +205,71 @@ namespace EndToEnd
             Assert.True(NewOrder(1, 3).Checkout(false));
             // 6.50 and the 10% service fee
             Assert.True(SpinWait.SpinUntil(() => Terminals.Async<Price>(cb => anna.GetTodayGrossAmountASync(cb)).Value >= before + 7.15M, 60000));
+        }
+
+        [Fact]
+        public void The_servers_online_order_is_handed_out_once_then_accepted_and_sent_for_delivery()
+        {
+            Terminals.LoginStaff(1, "1111");
+            Order order = null;
+            Assert.True(SpinWait.SpinUntil(() => (order = Order.Search(null).FirstOrDefault(o => o.IsOnline)) != null, 60000));
+            Assert.Equal(new ulong[] { 2, 3 }, OrderedItem.Get(order).Select(i => i.MenuItemID).OrderBy(id => id));
+            Assert.False(RMSCommunicator.Request<ulong, bool>("Coffee.AcceptOnlineOrder", 1001, true));
+
+            Assert.True(order.Accept());
+            Assert.True(order.Delivery());
+            Assert.True(SpinWait.SpinUntil(() => order.IsAccepted && order.IsDelivering, 10000));
+        }
+
+        [Fact]
+        public void A_newer_build_on_the_server_is_downloaded_and_offered()
+        {
+            Directory.CreateDirectory(Path.Combine(_Terminals.Root, "updates"));
+            File.WriteAllBytes(Path.Combine(_Terminals.Root, "updates", "99.0.0.0.apk"), new byte[3000]);
+            // What the app's settings screen sets when it starts.
+            RMSApplicationUpdator.OperationSystem = OS.Android;
+            RMSApplicationUpdator.ApplicationName = "ahapos";
+
+            Assert.True(SpinWait.SpinUntil(() => RMSApplicationUpdator.UpdateAvailable, 60000));
+            Assert.Equal(new Version(99, 0, 0, 0), RMSApplicationUpdator.LastUpdateVersion);
+            Assert.Equal(3000, new FileInfo(RMSApplicationUpdator.LastUpdatePath).Length);
+        }
+
+        [Fact]
+        public void A_second_terminal_joins_as_a_client_with_the_hosts_data_and_its_order_reaches_the_host()
+        {
+            Assert.True(_Terminals.Second.Joined());
+            ulong order = _Terminals.Second.Order(2, 1);
+            Assert.True(SpinWait.SpinUntil(() => Table.Get(2).Order?.ID == order, 10000));
+
+            Terminals.LoginStaff(1, "1111");
+            Assert.True(SpinWait.SpinUntil(() => !Table.Get(2).IsLocked, 10000));
+            Assert.True(Table.Get(2).Order.Cancel());
+        }
+
+        [Fact]
+        public void The_shop_logs_out_only_with_its_password_and_logs_in_again_but_not_with_a_wrong_one()
+        {
+            Assert.False(Shop.Logout("wrong"));
+            Assert.True(Shop.Logout("secret"));
+            Assert.False(Shop.IsLoggedIn);
+
+            Assert.False(Terminals.Async<bool>(cb => Shop.LoginASync("shop", "wrong", cb)));
+            Assert.True(Terminals.Async<bool>(cb => Shop.LoginASync("shop", "secret", cb)));
+            Assert.True(SpinWait.SpinUntil(() => POS.Net.Client.Started && Table.Count >= 4, 60000));
+        }
+
+        [Fact]
+        public void Emergency_mode_starts_with_the_servers_token_for_the_terminals_key_and_not_with_another()
+        {
+            // Out of touch with the server, the terminal still holds the host session its client recorded.
+            Assert.True(SpinWait.SpinUntil(() => Shop.IsEmergencyModeReady, 60000));
+            Assert.False(Shop.Login("shop", "wrong"));
+            string key = Shop.GenerateEmergencyModeActivationKey();
+
+            Assert.False(Shop.ActiveEmergencyMode(key, "1"));
+            Assert.True(Shop.ActiveEmergencyMode(key, _Terminals.Token(key)));
+            Assert.True(Shop.IsLoggedIn);
         }
     }
 }

@@ -16,6 +16,8 @@ using Shark.Runtime;
 using Shark.Net;
 using Shark.Net.Protocols;
 using Xunit;
+using Xunit.Abstractions;
+using Xunit.Sdk;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -95,12 +97,35 @@ namespace EndToEnd
             Assert.True(SpinWait.SpinUntil(() => Shop.Initialised && Server<Fat>.IsAcceptingSocket, 30000));
         }
 
+        /// <summary>
+        /// The server's token for a terminal's emergency key, as the central server replacement prints it.
+        /// </summary>
+        public string Token(string key)
+        {
+            var token = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(Path.GetDirectoryName(typeof(Terminals).Assembly.Location), "CentralServer.exe") + "\" token " + key)
+            {
+                UseShellExecute = false, RedirectStandardOutput = true
+            });
+            string output = token.StandardOutput.ReadToEnd().Trim();
+            token.WaitForExit();
+            return output;
+        }
+
         public void Dispose()
         {
             _Central.StandardInput.Close();
             if (!_Central.WaitForExit(10000))
                 _Central.Kill();
         }
+    }
+
+    /// <summary>
+    /// Runs a class's tests in the order they are written, so that the shop's logout comes last.
+    /// </summary>
+    public class DeclarationOrder : ITestCaseOrderer
+    {
+        public IEnumerable<TTestCase> OrderTestCases<TTestCase>(IEnumerable<TTestCase> testCases) where TTestCase : ITestCase
+            => testCases.OrderBy(t => ((IReflectionMethodInfo)t.TestMethod.Method).MethodInfo.MetadataToken);
     }
 
     [CollectionDefinition("Terminals")]
@@ -117,7 +142,23 @@ namespace EndToEnd
             return SpinWait.SpinUntil(() => Client.Started && Table.Count >= 4 && Staff.Count >= 3, 60000);
         }
 
+        /// <summary>
+        /// Whether this terminal has joined the host and holds the shop's data from it.
+        /// </summary>
+        public bool Joined() => Client.Started && Table.Count >= 4 && Staff.Count >= 3 && MenuItem.Count >= 4;
+
         public LoginResult StaffLogin(ulong staff, string pin) => Staff.Get(staff).Login(pin);
+
+        /// <summary>
+        /// Staff member 2 puts the menu item on the table; the order's ID.
+        /// </summary>
+        public ulong Order(ulong table, ulong menuItem)
+        {
+            Assert.Equal(LoginResult.Succeeded, StaffLogin(2, "2222"));
+            Assert.True(Table.Get(table).AddItems(new[] { RMS.Data.OrderingItem.Create(menuItem, null, null, 1, "") }));
+            Assert.True(SpinWait.SpinUntil(() => Table.Get(table).Order != null, 10000));
+            return Table.Get(table).Order.ID;
+        }
 
         public bool Lock(ulong table) => Table.Get(table).Lock();
 
