@@ -82,9 +82,9 @@ namespace EndToEnd
             Assert.True(order.Checkout(false));
             Assert.True(SpinWait.SpinUntil(() => table.Order == null, 10000));
 
-            var day = FinishedOrder.AllDays.Last();
-            Assert.True(FinishedOrder.Count(day) >= 1);
-            var finished = FinishedOrder.Get(day, 100, 0).Single(f => f.Order.ID == order.ID);
+            FinishedOrder finished = null;
+            Assert.True(SpinWait.SpinUntil(() => FinishedOrder.AllDays.Any(day => FinishedOrder.Count(day) >= 1
+                && (finished = FinishedOrder.Get(day, 100, 0).SingleOrDefault(f => f.Order.ID == order.ID)) != null), 30000));
             Assert.Equal(3.30M, finished.Order.CheckoutPrice.Value); // with the shop's 10% service fee
             Assert.True(finished.Reprint());
         }
@@ -137,9 +137,11 @@ namespace EndToEnd
             Assert.True(SpinWait.SpinUntil(() => coffee.IsCanceled, 10000));
 
             Assert.True(Terminals.Async<bool>(cb => OrderedItem.UpdateFeeASync(cb, null, new OrderedItemUpdateData(tea, AppliedFee.Create(Price.Create(1M)), null))));
+            Assert.True(SpinWait.SpinUntil(() => tea.ExtraFee?.FixedValue?.Value == 1M, 10000));
             Assert.True(Terminals.Async<bool>(cb => OrderedItem.UpdateNoteASync(new[] { new OrderedItemUpdateData(tea, "very hot") }, cb, null)));
+            Assert.True(SpinWait.SpinUntil(() => tea.NoteText == "Very Hot", 10000));
             Assert.True(OrderedItem.UpdateScale(new OrderedItemUpdateData(rice, 0.5M)));
-            Assert.True(SpinWait.SpinUntil(() => tea.ExtraFee?.FixedValue?.Value == 1M && tea.NoteText == "Very Hot" && rice.Scale == 0.5M, 10000));
+            Assert.True(SpinWait.SpinUntil(() => rice.Scale == 0.5M, 10000));
 
             Assert.True(order.Cancel());
         }

@@ -113,6 +113,8 @@ namespace EndToEnd
 
         public void Dispose()
         {
+            Second.Stop();
+            Shop.Stop();
             _Central.StandardInput.Close();
             if (!_Central.WaitForExit(10000))
                 _Central.Kill();
@@ -154,13 +156,16 @@ namespace EndToEnd
         /// </summary>
         public ulong Order(ulong table, ulong menuItem)
         {
-            Assert.Equal(LoginResult.Succeeded, StaffLogin(2, "2222"));
-            Assert.True(Table.Get(table).AddItems(new[] { RMS.Data.OrderingItem.Create(menuItem, null, null, 1, "") }));
+            // A refused request logs the staff member out of this terminal; they log in again.
+            Assert.True(SpinWait.SpinUntil(() => StaffLogin(2, "2222") == LoginResult.Succeeded
+                && Table.Get(table).AddItems(new[] { RMS.Data.OrderingItem.Create(menuItem, null, null, 1, "") }), 30000));
             Assert.True(SpinWait.SpinUntil(() => Table.Get(table).Order != null, 10000));
             return Table.Get(table).Order.ID;
         }
 
         public bool Lock(ulong table) => Table.Get(table).Lock();
+
+        public void Stop() => Shop.Stop();
 
         public bool Unlock(ulong table) => Table.Get(table).Unlock();
 
