@@ -59,7 +59,7 @@ namespace EndToEnd
             Assert.True(table.AddItems(new[] { OrderingItem.Create(1, null, null, 1, "") }));
             var order = table.Order;
             Assert.NotNull(order);
-            Assert.True(SpinWait.SpinUntil(() => !table.IsLocked, 10000));
+            WaitUnlocked(table);
             Assert.True(table.AddItems(new[] { OrderingItem.Create(3, null, null, 2, "no onions") }));
             Assert.Equal(order.ID, table.Order.ID);
             Assert.Equal(new ulong[] { 1, 3 }, OrderedItem.Get(order).Select(i => i.MenuItemID).OrderBy(id => id));
@@ -69,7 +69,7 @@ namespace EndToEnd
                 var central = Terminals.Central();
                 return central?.Orders?.Any(o => o.ID == order.ID) == true && central.OrderedItems?.Count(i => i.OrderID == order.ID) == 2;
             }, 60000));
-            Assert.True(SpinWait.SpinUntil(() => !table.IsLocked, 10000));
+            WaitUnlocked(table);
             Assert.True(order.Cancel());
         }
 
@@ -89,13 +89,19 @@ namespace EndToEnd
             Assert.True(finished.Reprint());
         }
 
+        /// <summary>
+        /// Waits until the tables are free of locks: adding items, cancelling and checking out end
+        /// with an UnlockASync that would undo a lock taken right after them.
+        /// </summary>
+        static void WaitUnlocked(params Table[] tables) => Assert.True(SpinWait.SpinUntil(() => tables.All(t => !t.IsLocked), 10000));
+
         static Order NewOrder(ulong table, params ulong[] menuItems)
         {
             Terminals.LoginStaff(1, "1111");
             var t = Table.Get(table);
             Assert.True(t.AddItems(menuItems.Select(id => OrderingItem.Create(id, null, null, 1, "")).ToArray()));
             // The order screen holds the table's lock while the order is changed.
-            Assert.True(SpinWait.SpinUntil(() => !t.IsLocked, 10000));
+            WaitUnlocked(t);
             Assert.True(t.Lock());
             return t.Order;
         }
@@ -168,15 +174,15 @@ namespace EndToEnd
             Assert.True(t1.MoveOrderTo(t3));
             Assert.True(SpinWait.SpinUntil(() => t1.Order == null && t3.Order?.ID == order.ID, 10000));
 
-            Assert.True(SpinWait.SpinUntil(() => !t1.IsLocked && !t3.IsLocked, 10000));
+            WaitUnlocked(t1, t3);
             Assert.True(t3.SplitOrderTo(t1, new[] { Item(order, 3) }));
             Assert.True(SpinWait.SpinUntil(() => t1.Order != null && OrderedItem.Get(t1.Order).Length == 1 && OrderedItem.Get(t3.Order).Length == 1, 10000));
 
-            Assert.True(SpinWait.SpinUntil(() => !t1.IsLocked && !t3.IsLocked, 10000));
+            WaitUnlocked(t1, t3);
             Assert.True(t1.MergeOrderTo(t3));
             Assert.True(SpinWait.SpinUntil(() => t1.Order == null && OrderedItem.Get(t3.Order).Length == 2, 10000));
 
-            Assert.True(SpinWait.SpinUntil(() => !t1.IsLocked && !t3.IsLocked, 10000));
+            WaitUnlocked(t1, t3);
             Assert.True(t3.Order.Cancel());
         }
 
@@ -245,7 +251,7 @@ namespace EndToEnd
             Assert.True(SpinWait.SpinUntil(() => Table.Get(2).Order?.ID == order, 10000));
 
             Terminals.LoginStaff(1, "1111");
-            Assert.True(SpinWait.SpinUntil(() => !Table.Get(2).IsLocked, 10000));
+            WaitUnlocked(Table.Get(2));
             Assert.True(Table.Get(2).Order.Cancel());
         }
 
