@@ -15,7 +15,6 @@ using Shark.Net;
 
 [assembly: SharkService("Coffee.GetLanguage", typeof(LanguageHandler))]
 [assembly: SharkService("POS.Shop:BillHeader", typeof(BillHeaderHandler))]
-[assembly: SharkServiceAlternative("POS.Shop:BillHeader", "POS.Host:BillHeader")]
 [assembly: SharkService("RMS.Staff.Image:Get", typeof(StaffImageHandler))]
 [assembly: SharkService("RMS.MenuItem.Image:Get", typeof(MenuItemImageHandler))]
 [assembly: SharkService("Coffee.GetStaffGrossAmount", typeof(StaffGrossAmountHandler))]

@@ -99,6 +99,8 @@ namespace EndToEnd
         {
             Terminals.LoginStaff(1, "1111");
             var t = Table.Get(table);
+            // The table's last order may still be on its way out.
+            Assert.True(SpinWait.SpinUntil(() => t.Order == null && !t.IsLocked, 10000));
             Assert.True(t.AddItems(menuItems.Select(id => OrderingItem.Create(id, null, null, 1, "")).ToArray()));
             // The order screen holds the table's lock while the order is changed.
             WaitUnlocked(t);

@@ -93,7 +93,8 @@ namespace EndToEnd
             Shop.HostSearchAddress = IPAddress.Loopback;
             // Synchronisation cycles of 5 s instead of a minute.
             RMS.Common.GlobalSettings.SynchronizationDelay = 5;
-            Shop.Initialize(dataPath, dataPath, "127.0.0.1");
+            // E2E_LOG=1 writes each terminal's log to the log folder under its data folder.
+            Shop.Initialize(dataPath, dataPath, "127.0.0.1", Environment.GetEnvironmentVariable("E2E_LOG") == "1" ? (o, t, ty, m) => { } : (Shark.OnLoggedHandler)null);
             Assert.True(SpinWait.SpinUntil(() => Shop.Initialised && Server<Fat>.IsAcceptingSocket, 30000));
         }
 

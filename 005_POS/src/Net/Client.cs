@@ -164,7 +164,7 @@ namespace POS.Net
                                         RMS.Common.Language.Mount(_Language);
                                     }
 
-                                    byte[] _BillHeader = RMSCommunicator.Request<string, byte[]>("POS.Host:BillHeader", null, null);
+                                    byte[] _BillHeader = Client.RequestCasual<byte[]>("POS.Host.BillHeader_5_0_1000", null);
 
                                     if (_BillHeader != null)
                                     {

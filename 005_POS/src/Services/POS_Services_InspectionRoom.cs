@@ -489,8 +489,9 @@ namespace POS.Services
                 var updated = new RMS.Data.OrderedItemData[updatedData.Count];
                 updatedData.Values.CopyTo(updated, 0);
                 
-				// This uses UtcNow instead of the unique timestamp the other handlers use.
-				var now = RMSTime.UtcNow;
+				// The unique timestamp, as the other handlers use: an update in the same 10 ms as the
+				// item's last one would not count as newer and would be dropped.
+				var now = RMSTime.UniqueUtcNow;
 
                 foreach( var i in updated )
                     i.LastUpdate = now;
