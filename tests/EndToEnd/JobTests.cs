@@ -77,14 +77,16 @@ namespace EndToEnd
         public void A_checked_out_order_frees_its_table_and_is_listed_among_the_finished_orders()
         {
             var order = NewOrder(3, 2);
+            // A paid order leaves the terminal's cache, and its ID with it.
+            ulong id = order.ID;
             var table = Table.Get(3);
 
             Assert.True(order.Checkout(false));
-            Assert.True(SpinWait.SpinUntil(() => table.Order == null, 10000));
+            Assert.True(SpinWait.SpinUntil(() => table.Order == null && !table.IsLocked, 10000));
 
             FinishedOrder finished = null;
             Assert.True(SpinWait.SpinUntil(() => FinishedOrder.AllDays.Any(day => FinishedOrder.Count(day) >= 1
-                && (finished = FinishedOrder.Get(day, 100, 0).SingleOrDefault(f => f.Order.ID == order.ID)) != null), 30000));
+                && (finished = FinishedOrder.Get(day, 100, 0).SingleOrDefault(f => f.Order.ID == id)) != null), 30000));
             Assert.Equal(3.30M, finished.Order.CheckoutPrice.Value); // with the shop's 10% service fee
             Assert.True(finished.Reprint());
         }

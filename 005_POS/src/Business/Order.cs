@@ -589,12 +589,14 @@ namespace POS.Business
         public bool Checkout(bool print)
         {
             // Checkout needs a valid order and a locked table. The Operator below makes orders
-            // that are checked out or cancelled invalid.
-            if ((!IsValid) || (!(Table?.Lock() ?? false)))
+            // that are checked out or cancelled invalid, and an invalid order leaves the cache with
+            // its table, so the table to unlock is taken before the request.
+            var table = Table;
+            if ((!IsValid) || (!(table?.Lock() ?? false)))
                 return false;
             var r = Client.RequestRMS<OrderCheckoutData, OrderResultData>(
                 "POS.Order.Checkout_5_0_1000", new OrderCheckoutData(this, print));
-            Table?.UnlockASync();
+            table.UnlockASync();
             return r != null;
         }
         public void CheckoutASync(bool print, AsyncOperationCallback<bool> handler = null, object state = null)
@@ -608,11 +610,12 @@ namespace POS.Business
 
         public bool Cancel()
         {
-            if (!(Table?.Lock() ?? false))
+            var table = Table;
+            if (!(table?.Lock() ?? false))
                 return false;
             var r = Client.RequestRMS<Identifier, OrderResultData>(
                 "POS.Order.Cancel_5_0_1000", this);
-            Table?.UnlockASync();
+            table.UnlockASync();
             return r != null;
         }
         public void CancelASync(AsyncOperationCallback<bool> handler = null, object state = null)
