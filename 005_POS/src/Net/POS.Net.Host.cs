@@ -34,6 +34,10 @@ namespace POS.Net
     private static UdpClient _Listener = null;
     private static Object _OperationLocker = new Object();
     private static Object _ClientLocker = new Object();
+    // Login and Retire do not lock the worker itself: RegisterTask takes that lock, and AddClient
+    // calls it while holding _ClientLocker, which a login reaches through the requests that clearing
+    // the caches makes.
+    private static Object _LoginLocker = new Object();
     private static Int32 SlaveTokenCounter = 0;
     internal static Host _Singleton = new Host();
     private static UInt64 _DataVersion = 1UL;
@@ -369,7 +373,7 @@ namespace POS.Net
       if(_Singleton == null)
         return false;
 
-      lock(_Singleton)
+      lock(_LoginLocker)
       {
         RMSCommunicator.Retire();
 
@@ -387,7 +391,7 @@ namespace POS.Net
       if(_Singleton == null)
         return false;
 
-      lock(_Singleton)
+      lock(_LoginLocker)
       {
         if(!Started)
           return false;
