@@ -67,7 +67,11 @@ namespace CentralServer
             // Every record carries the time it was first read as it stands, so that the records
             // that change in the file, and only they, reach the terminals again.
             DateTime t = DateTime.UtcNow;
-            DateTime T(XElement e) => _Stamps.TryGetValue(e.ToString(), out var stamp) ? stamp : (_Stamps[e.ToString()] = t);
+            DateTime T(XElement e)
+            {
+                string key = e.ToString();
+                return _Stamps.TryGetValue(key, out var stamp) ? stamp : (_Stamps[key] = t);
+            }
             XElement root = XDocument.Load(path).Root;
             XElement account = root.Element("account");
             var shop = new Shop

@@ -31,15 +31,16 @@ namespace EndToEnd
     public sealed class Terminals : IDisposable
     {
         readonly Process _Central;
+        static readonly string Bin = Path.GetDirectoryName(typeof(Terminals).Assembly.Location), CentralExe = Path.Combine(Bin, "CentralServer.exe");
         public readonly string Root = Path.Combine(Path.GetTempPath(), "pos-e2e-" + Guid.NewGuid().ToString("N"));
         public readonly SecondTerminal Second;
 
         public Terminals()
         {
             Directory.CreateDirectory(Root);
-            string bin = Path.GetDirectoryName(typeof(Terminals).Assembly.Location), shop = Path.Combine(Root, "shop.xml");
-            File.Copy(Path.Combine(bin, "shop.xml"), shop);
-            _Central = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(bin, "CentralServer.exe") + "\" --data \"" + shop + "\"")
+            string shop = Path.Combine(Root, "shop.xml");
+            File.Copy(Path.Combine(Bin, "shop.xml"), shop);
+            _Central = Process.Start(new ProcessStartInfo("mono", "\"" + CentralExe + "\" --data \"" + shop + "\"")
             {
                 UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, WorkingDirectory = Root
             });
@@ -51,7 +52,7 @@ namespace EndToEnd
             Assert.True(Shop.Login("shop", "secret"));
             Assert.True(SpinWait.SpinUntil(() => Client.Started && Table.Count >= 4 && Staff.Count >= 3, 60000));
 
-            var domain = AppDomain.CreateDomain("second terminal", null, new AppDomainSetup { ApplicationBase = bin });
+            var domain = AppDomain.CreateDomain("second terminal", null, new AppDomainSetup { ApplicationBase = Bin });
             Second = (SecondTerminal)domain.CreateInstanceAndUnwrap(typeof(SecondTerminal).Assembly.FullName, typeof(SecondTerminal).FullName);
             Assert.True(Second.Start(Path.Combine(Root, "second")));
         }
@@ -103,7 +104,7 @@ namespace EndToEnd
         /// </summary>
         public string Token(string key)
         {
-            var token = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(Path.GetDirectoryName(typeof(Terminals).Assembly.Location), "CentralServer.exe") + "\" token " + key)
+            var token = Process.Start(new ProcessStartInfo("mono", "\"" + CentralExe + "\" token " + key)
             {
                 UseShellExecute = false, RedirectStandardOutput = true
             });
@@ -142,7 +143,7 @@ namespace EndToEnd
         public bool Start(string dataPath)
         {
             Terminals.Start(dataPath);
-            return SpinWait.SpinUntil(() => Client.Started && Table.Count >= 4 && Staff.Count >= 3, 60000);
+            return SpinWait.SpinUntil(Joined, 60000);
         }
 
         /// <summary>
@@ -157,11 +158,13 @@ namespace EndToEnd
         /// </summary>
         public ulong Order(ulong table, ulong menuItem)
         {
-            // A refused request logs the staff member out of this terminal; they log in again.
-            Assert.True(SpinWait.SpinUntil(() => StaffLogin(2, "2222") == LoginResult.Succeeded
-                && Table.Get(table).AddItems(new[] { RMS.Data.OrderingItem.Create(menuItem, null, null, 1, "") }), 30000));
-            Assert.True(SpinWait.SpinUntil(() => Table.Get(table).Order != null, 10000));
-            return Table.Get(table).Order.ID;
+            var t = Table.Get(table);
+            Assert.Equal(LoginResult.Succeeded, StaffLogin(2, "2222"));
+            // The table's last order may still be on its way out.
+            Assert.True(SpinWait.SpinUntil(() => t.Order == null && !t.IsLocked, 10000));
+            Assert.True(t.AddItems(new[] { RMS.Data.OrderingItem.Create(menuItem, null, null, 1, "") }));
+            Assert.True(SpinWait.SpinUntil(() => t.Order != null, 10000));
+            return t.Order.ID;
         }
 
         public bool Lock(ulong table) => Table.Get(table).Lock();
