@@ -35,20 +35,6 @@ namespace Tests
             return port;
         }
 
-        static bool _ShopStarted;
-
-        /// <summary>
-        /// Starts the terminal once, the way the app does, in this process's data folder.
-        /// </summary>
-        public static void StartShop()
-        {
-            POS.Business.Shop.HostSearchAddress = IPAddress.Loopback;
-            if (!_ShopStarted)
-                POS.Business.Shop.Initialize(Framework.DataDirectory, Framework.DataDirectory, "127.0.0.1");
-            _ShopStarted = true;
-            Assert.True(SpinWait.SpinUntil(() => Server<Fat>.IsAcceptingSocket && POS.Net.Host._Singleton.IsRunning, 20000));
-        }
-
         public static void Start()
         {
             Framework.Start();
@@ -70,8 +56,7 @@ namespace Tests
 namespace Tests
 {
     /// <summary>
-    /// Runs the test classes layer by layer, lowest first, so that the terminal that the POS tests
-    /// start comes last in the shared process.
+    /// Runs the test classes layer by layer, lowest first, in the shared process.
     /// </summary>
     public class LayerOrderer : Xunit.ITestCollectionOrderer
     {

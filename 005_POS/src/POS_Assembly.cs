@@ -9,7 +9,7 @@ using RMS.Data;
 using Shark.Components;
 using System.Runtime.CompilerServices;
 
-// The tests reach the host's helpers and the terminal's singletons
+// The tests reach the host's helpers
 [assembly: InternalsVisibleTo("Tests")]
 
 // Everything below is registered when Framework.Start reads the attributes of this assembly.

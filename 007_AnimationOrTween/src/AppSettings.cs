@@ -14,11 +14,16 @@ public class GO_AppSettings : StaticGraphicalObject<GO_AppSettings>
 	public Layout_AppSettings layoutL;
 	public Trans_AppSettings trans;
 
+	/// <summary>
+	/// The name the central server knows the app's builds by.
+	/// </summary>
+	public const string ApplicationName = "ahapos";
+
 	protected override void OnInit()
 	{
 		if (Application.platform == RuntimePlatform.Android)
 			RMSApplicationUpdator.OperationSystem = RMS.Data.OS.Android;
-		RMSApplicationUpdator.ApplicationName = "ahapos";
+		RMSApplicationUpdator.ApplicationName = ApplicationName;
 		RMSApplicationUpdator.CurrentVersion = new Version(Operator.s.AppVersionName);
 
 		adapter.GO = adapter.go = this;

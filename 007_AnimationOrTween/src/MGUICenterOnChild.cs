@@ -1,8 +1,9 @@
 using UnityEngine;
 
 /// <summary>
-/// Snaps the order list's scroll view to its nearest cell, keeping the given distances from the top
-/// and the bottom of the list (Layout_TableOrder sets them for each layout).
+/// The order list's snapping component, with only what the app sets on it: the distances from the
+/// top and the bottom of the list that Layout_TableOrder gives for each layout. The snapping itself
+/// is not among the sources, so nothing here moves the scroll view.
 /// </summary>
 public class MGUICenterOnChild : MonoBehaviour
 {

@@ -13,7 +13,7 @@ namespace CentralServer
     static class Program
     {
         /// <summary>
-        /// CentralServer [--data shop.xml] [--port 2017]: serves until Ctrl-C or the end of its input.
+        /// CentralServer [--data shop.xml]: serves on port 2017 until Ctrl-C or the end of its input.
         /// CentralServer token TTT-mmm: prints the server token that activates emergency mode for the
         /// key that a terminal shows.
         /// </summary>
@@ -27,12 +27,8 @@ namespace CentralServer
             }
 
             string data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "shop.xml");
-            int port = 2017;
             for (int i = 0; i + 1 < args.Length; i += 2)
-            {
                 if (args[i] == "--data") data = args[i + 1];
-                else if (args[i] == "--port") port = int.Parse(args[i + 1]);
-            }
 
             // Only this program's own services are served, not those of the terminal's assemblies.
             Framework.AutoLoadComponents = false;
@@ -40,7 +36,7 @@ namespace CentralServer
             Directory.CreateDirectory(Framework.DataDirectory);
             Shop.Load(data);
 
-            Server<Fat>.Ports = new[] { port };
+            Server<Fat>.Ports = new[] { 2017 };
             Framework.Start();
             RegisterInstructionCodes();
             while (!Server<Fat>.IsAcceptingSocket)
@@ -53,6 +49,10 @@ namespace CentralServer
             stop.WaitOne();
 
             Framework.Stop();
+            // The framework's task operators start and end background threads all the time; the
+            // runtime's abort of them when Main returns can meet one while it starts, which crashes
+            // mono. Environment.Exit suspends them instead.
+            Environment.Exit(0);
             return 0;
         }
 

@@ -21,11 +21,6 @@ namespace CentralServer
     /// </summary>
     class SubmitDataHandler : SessionHandler<SyncRequest, SyncResult>
     {
-        public static readonly List<OrderLog> OrderLogs = new List<OrderLog>();
-        public static readonly List<OrderedItemLog> OrderedItemLogs = new List<OrderedItemLog>();
-        public static readonly List<StaffLoginInstruction> StaffLogins = new List<StaffLoginInstruction>();
-        public static readonly List<StaffLogoutInstruction> StaffLogouts = new List<StaffLogoutInstruction>();
-
         protected override SyncResult Process(RMSRequestInfo<SyncRequest, Session> request)
         {
             Shop.Refresh();
@@ -59,6 +54,10 @@ namespace CentralServer
 
         static DateTime Last(IEnumerable<DateTime> times) => times.DefaultIfEmpty(GlobalSettings.BeginOfTime).Max();
 
+        /// <summary>
+        /// Order and item logs and staff logins and logouts are taken and not kept: nothing here
+        /// reads them.
+        /// </summary>
         static void Apply(Shop shop, SyncInstruction instruction)
         {
             switch (instruction)
@@ -70,10 +69,6 @@ namespace CentralServer
                 case UpdateNotesInstruction i: foreach (var n in i.Notes) shop.Notes[n.ID] = n; break;
                 case CreatePrintersInstruction i: foreach (var p in i.Printers) shop.Printers[p.ID] = p; break;
                 case DeletePrintersInstruction i: foreach (var id in i.IDs) shop.Printers.Remove(id); break;
-                case AddOrderLogsInstruction i: OrderLogs.AddRange(i.Logs.Where(l => l != null)); break;
-                case AddOrderedItemLogsInstruction i: OrderedItemLogs.AddRange(i.Logs.Where(l => l != null)); break;
-                case StaffLoginInstruction i: StaffLogins.Add(i); break;
-                case StaffLogoutInstruction i: StaffLogouts.Add(i); break;
             }
         }
     }

@@ -28,7 +28,7 @@ public class UIRect : MonoBehaviour
 
 public class UIWidget : UIRect
 {
-    public enum Pivot { TopLeft, Top, TopRight, Left, Center, Right, BottomLeft, Bottom, BottomRight }
+    public enum Pivot { Top, Left, Center, Right, Bottom }
 
     public int width { get; set; } = 100;
     public int height { get; set; } = 100;
@@ -46,7 +46,7 @@ public class UIFont : MonoBehaviour
 
 public static class NGUIText
 {
-    public enum Alignment { Automatic, Left, Center, Right, Justified }
+    public enum Alignment { Left, Right }
 
     public static string EncodeColor(Color c) =>
         ((int)Mathf.Clamp(c.r * 255, 0, 255)).ToString("X2") + ((int)Mathf.Clamp(c.g * 255, 0, 255)).ToString("X2") + ((int)Mathf.Clamp(c.b * 255, 0, 255)).ToString("X2");
@@ -62,8 +62,8 @@ public class UILabel : UIWidget
 
 public class UIBasicSprite : UIWidget
 {
-    public enum Type { Simple, Sliced, Tiled, Filled, Advanced }
-    public enum AdvancedType { Invisible, Sliced, Tiled }
+    public enum Type { Simple, Sliced }
+    public enum AdvancedType { Sliced, Tiled }
 
     public Type type { get; set; }
     public AdvancedType bottomType { get; set; }
@@ -93,7 +93,7 @@ public class UIPanel : UIRect
 
 public class UIScrollView : MonoBehaviour
 {
-    public UIWidget.Pivot contentPivot = UIWidget.Pivot.TopLeft;
+    public UIWidget.Pivot contentPivot;
 
     public void ResetPosition() { }
 

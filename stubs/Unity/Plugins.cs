@@ -7,7 +7,7 @@ using System.Net;
 using System.Net.Sockets;
 using UnityEngine;
 
-public enum DistanceUnit { Pixels, Inches, Centimeters }
+public enum DistanceUnit { Centimeters }
 
 public class SwipeGesture
 {
@@ -53,7 +53,7 @@ public class AndroidNativeUtility
 
 public class OneSignal
 {
-    public enum LOG_LEVEL { NONE }
+    public enum LOG_LEVEL { }
 
     public delegate void NotificationReceived(string message);
 }

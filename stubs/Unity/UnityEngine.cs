@@ -318,7 +318,7 @@ namespace UnityEngine
         public Rect pixelRect { get; set; }
     }
 
-    public enum QueueMode { CompleteOthers, PlayNow }
+    public enum QueueMode { PlayNow }
 
     public class Animation : Behaviour
     {
@@ -338,18 +338,12 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
-        byte[] _Data;
-
         public Texture2D(int width, int height, TextureFormat format, bool mipChain, bool linear) { }
 
         /// <summary>
-        /// Keeps the image's bytes; there is nothing to decode them for.
+        /// Takes any image that has bytes; there is nothing to decode them for.
         /// </summary>
-        public bool LoadImage(byte[] data)
-        {
-            _Data = data;
-            return data != null && data.Length > 0;
-        }
+        public bool LoadImage(byte[] data) => data != null && data.Length > 0;
     }
 
     public class Sprite : Object { }
@@ -456,7 +450,7 @@ namespace UnityEngine
         public static float realtimeSinceStartup => (float)_Clock.Elapsed.TotalSeconds;
     }
 
-    public enum KeyCode { None, Backspace, Tab, Return, KeypadEnter, Escape, UpArrow, DownArrow, LeftArrow, RightArrow, T, Y, U, I, O }
+    public enum KeyCode { Backspace, Tab, Return, KeypadEnter, Escape, UpArrow, DownArrow, LeftArrow, RightArrow, T, Y, U, I, O }
 
     /// <summary>
     /// No keyboard, mouse or touch screen is attached: nothing is ever pressed.

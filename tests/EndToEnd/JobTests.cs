@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -132,6 +133,20 @@ namespace EndToEnd
         }
 
         [Fact]
+        public void Tables_and_menu_items_are_found_by_part_of_their_name_or_code_as_the_search_box_is_typed()
+        {
+            // The table and menu screens search with each letter typed, narrowing the last results.
+            Assert.Equal(new[] { "T1", "T2", "T3" }, Table.Search("t", true).Select(t => t.Name).OrderBy(n => n));
+            Assert.Equal(new[] { "T2" }, Table.Search("t2", true).Select(t => t.Name));
+            Assert.Equal(new[] { "D1" }, Table.Search("d1", true).Select(t => t.Name));
+
+            Assert.Equal(new ulong[] { 2 }, MenuItem.Search("Co", true).Select(m => m.ID));
+            Assert.Equal(new ulong[] { 2 }, MenuItem.Search("cof", true).Select(m => m.ID));
+            Assert.Equal(new ulong[] { 4 }, MenuItem.Search("by weight", false).Select(m => m.ID));
+            Assert.Empty(MenuItem.Search("pizza", true));
+        }
+
+        [Fact]
         public void Staff_and_menu_images_load_from_the_server()
         {
             Assert.True(SpinWait.SpinUntil(() => Staff.Get(1).ImageLoaded && Staff.Get(1).ImageData?.Length > 0 && MenuItem.Get(1).ImageData?.Length > 0, 30000));
@@ -238,9 +253,9 @@ namespace EndToEnd
         {
             Directory.CreateDirectory(Path.Combine(_Terminals.Root, "updates"));
             File.WriteAllBytes(Path.Combine(_Terminals.Root, "updates", "99.0.0.0.apk"), new byte[3000]);
-            // What the app's settings screen sets when it starts.
+            // What the app's settings screen sets when it starts on an Android tablet.
             RMSApplicationUpdator.OperationSystem = OS.Android;
-            RMSApplicationUpdator.ApplicationName = "ahapos";
+            RMSApplicationUpdator.ApplicationName = GO_AppSettings.ApplicationName;
 
             Assert.True(SpinWait.SpinUntil(() => RMSApplicationUpdator.UpdateAvailable, 60000));
             Assert.Equal(new Version(99, 0, 0, 0), RMSApplicationUpdator.LastUpdateVersion);
@@ -282,6 +297,35 @@ namespace EndToEnd
             Assert.False(Shop.ActiveEmergencyMode(key, "1"));
             Assert.True(Shop.ActiveEmergencyMode(key, _Terminals.Token(key)));
             Assert.True(Shop.IsLoggedIn);
+        }
+
+        [Fact]
+        public void The_player_starts_the_terminal_through_the_apps_start_class_against_the_central_server()
+        {
+            // The player's terminal takes the ports of this process's terminals, which stop first.
+            _Terminals.Second.Stop();
+            Shop.Stop();
+            string data = Path.Combine(_Terminals.Root, "player");
+            var player = Terminals.Mono("Player.exe", "--data \"" + data + "\" --pref serverAddress=127.0.0.1", _Terminals.Root);
+            var lines = new BlockingCollection<string>();
+            player.OutputDataReceived += (sender, e) => { if (e.Data != null) lines.Add(e.Data); };
+            player.BeginOutputReadLine();
+            try
+            {
+                bool accepting = false, synchronised = false;
+                while (!(accepting && synchronised) && lines.TryTake(out string line, 60000))
+                {
+                    accepting |= line.StartsWith("Terminal: Fat server accepting on port ");
+                    synchronised |= line.StartsWith("Terminal: time synchronised with the central server at 127.0.0.1: ");
+                }
+                Assert.True(accepting && synchronised);
+            }
+            finally
+            {
+                player.StandardInput.Close();
+                if (!player.WaitForExit(30000))
+                    player.Kill();
+            }
         }
     }
 }

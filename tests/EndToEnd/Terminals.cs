@@ -31,7 +31,7 @@ namespace EndToEnd
     public sealed class Terminals : IDisposable
     {
         readonly Process _Central;
-        static readonly string Bin = Path.GetDirectoryName(typeof(Terminals).Assembly.Location), CentralExe = Path.Combine(Bin, "CentralServer.exe");
+        static readonly string Bin = Path.GetDirectoryName(typeof(Terminals).Assembly.Location);
         public readonly string Root = Path.Combine(Path.GetTempPath(), "pos-e2e-" + Guid.NewGuid().ToString("N"));
         public readonly SecondTerminal Second;
 
@@ -40,10 +40,7 @@ namespace EndToEnd
             Directory.CreateDirectory(Root);
             string shop = Path.Combine(Root, "shop.xml");
             File.Copy(Path.Combine(Bin, "shop.xml"), shop);
-            _Central = Process.Start(new ProcessStartInfo("mono", "\"" + CentralExe + "\" --data \"" + shop + "\"")
-            {
-                UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, WorkingDirectory = Root
-            });
+            _Central = Mono("CentralServer.exe", "--data \"" + shop + "\"", Root);
             string line;
             while ((line = _Central.StandardOutput.ReadLine()) != null && !line.StartsWith("Central server accepting")) { }
             Assert.NotNull(line);
@@ -104,14 +101,19 @@ namespace EndToEnd
         /// </summary>
         public string Token(string key)
         {
-            var token = Process.Start(new ProcessStartInfo("mono", "\"" + CentralExe + "\" token " + key)
-            {
-                UseShellExecute = false, RedirectStandardOutput = true
-            });
+            var token = Mono("CentralServer.exe", "token " + key, Root);
             string output = token.StandardOutput.ReadToEnd().Trim();
             token.WaitForExit();
             return output;
         }
+
+        /// <summary>
+        /// Starts one of the programs built beside the tests, its input and output redirected.
+        /// </summary>
+        public static Process Mono(string program, string arguments, string workingDirectory) => Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(Bin, program) + "\" " + arguments)
+        {
+            UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, WorkingDirectory = workingDirectory
+        });
 
         public void Dispose()
         {
