@@ -88,6 +88,17 @@ namespace Tests
         }
 
         [Fact]
+        public void A_deleted_cache_entry_no_longer_reads_back_the_data_still_held_in_memory()
+        {
+            var note = new Note { Text = "paid" };
+            Assert.True(Cache<int, Note>.Update(8, note));
+            Assert.True(Cache<int, Note>.Delete(8));
+
+            Assert.Null(Cache<int, Note>.Retrive(8));
+            GC.KeepAlive(note);
+        }
+
+        [Fact]
         public void Log_entry_reaches_OnLogged_and_its_file()
         {
             var seen = new BlockingCollection<string>();

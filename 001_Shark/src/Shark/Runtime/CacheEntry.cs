@@ -364,6 +364,9 @@ namespace Shark.Runtime
                 {
                     if (File.Exists(PrimaryFileName)) File.Delete(PrimaryFileName);
                     if (File.Exists(BackupFileName)) File.Delete(BackupFileName);
+                    // The data in memory goes with its files, so that a deleted entry, which stays
+                    // in the map while it is referenced, reads as missing rather than as its old data.
+                    if (DataReference != null) DataReference.Target = null;
 
                     lock (Cache<TIndex, TData>.DeletingIndexes)
                     {
