@@ -57,20 +57,22 @@ namespace CentralServer
 
         static string _Path;
         static DateTime _FileTimeUtc;
-        static readonly Dictionary<string, DateTime> _Stamps = new Dictionary<string, DateTime>();
+        static readonly Dictionary<string, (string Element, DateTime Stamp)> _Stamps = new Dictionary<string, (string, DateTime)>();
 
         public static void Load(string path)
         {
             _Path = path;
             _FileTimeUtc = File.GetLastWriteTimeUtc(path);
 
-            // Every record carries the time it was first read as it stands, so that the records
-            // that change in the file, and only they, reach the terminals again.
+            // Every record keeps its time until its element changes in the file, so that the records
+            // that change, and only they, reach the terminals again (a change back included).
             DateTime t = DateTime.UtcNow;
             DateTime T(XElement e)
             {
-                string key = e.ToString();
-                return _Stamps.TryGetValue(key, out var stamp) ? stamp : (_Stamps[key] = t);
+                string key = e.Name + "#" + (string)e.Attribute("id"), element = e.ToString();
+                if (!_Stamps.TryGetValue(key, out var stamp) || stamp.Element != element)
+                    _Stamps[key] = stamp = (element, t);
+                return stamp.Stamp;
             }
             XElement root = XDocument.Load(path).Root;
             XElement account = root.Element("account");
@@ -95,7 +97,7 @@ namespace CentralServer
                 e.Elements("item").Select(i => OrderedItemData.Create(0, (ulong)e.Attribute("id"), (ulong)i.Attribute("menuitem"), (string)i.Attribute("name"), 1, Price.Create(Decimal(i, "price")), 0, 0, OrderedItemStates.Ordered, new AppliedFee[0], null, null, "", t, t)).ToArray()));
             shop.PrintPages = All(root, "printpage", e => new PrintPageData((ulong)e.Attribute("id"), new PrintTableData { Columns = new[] { (string)e.Attribute("title") }, Rows = e.Elements("row").Select(r => (PrintTableRowData)new[] { r.Value }).ToArray() }));
             XElement c = root.Element("configuration");
-            shop.Configuration = ConfigurationData.Create(shop.ID, (ulong)c.Attribute("currency"), (string)c.Attribute("format"), false, true, false,
+            shop.Configuration = ConfigurationData.Create(shop.ID, (ulong)c.Attribute("currency"), (string)c.Attribute("format"), false, true, (bool?)c.Attribute("bartender") ?? false,
                 (uint)c.Attribute("cancelable"), WeekDays.All, t.Date, t.Date.AddHours(23.99), (double)c.Attribute("timezone"), ".", ",", 3, (uint)c.Attribute("paperwidth"),
                 shop.Name, (string)c.Attribute("address"), Enum<PrintOptions>(c, "print"), (string)c.Attribute("language"), (string)c.Attribute("footer"), new Colour(255, 255, 255, 255), T(c), T(c));
 

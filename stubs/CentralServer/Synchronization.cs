@@ -103,8 +103,14 @@ namespace CentralServer
                 data.Orders = Changed(data, since, DataTypes.Orders, shop.Orders.Values.ToArray(), r => r.ID, r => r.LastUpdate);
                 data.OrderedItems = Changed(data, since, DataTypes.OrderedItems, shop.OrderedItems.Values.ToArray(), r => r.ID, r => r.LastUpdate);
 
-                if (since.TryGetValue(DataTypes.Configuration, out DateTime time) && shop.Configuration.LastUpdate > time)
-                    data.Configuration = shop.Configuration;
+                // The shop's one configuration is listed among the live records, so that an answer
+                // with no other kind of record is not empty, which the terminal would drop.
+                if (since.TryGetValue(DataTypes.Configuration, out DateTime time))
+                {
+                    data.ExistingRecords[DataTypes.Configuration] = new[] { shop.Configuration.ID };
+                    if (shop.Configuration.LastUpdate > time)
+                        data.Configuration = shop.Configuration;
+                }
             }
             return data;
         }

@@ -53,7 +53,7 @@ namespace EndToEnd
         [Fact]
         public void Items_added_to_a_free_table_create_its_order_and_later_ones_join_it_and_both_reach_the_server()
         {
-            Terminals.LoginStaff(1, "1111");
+            Terminals.LoginStaff(2, "2222");
             var table = Table.Get(2);
             Assert.Null(table.Order);
 
@@ -75,15 +75,19 @@ namespace EndToEnd
         }
 
         [Fact]
-        public void A_checked_out_order_frees_its_table_and_is_listed_among_the_finished_orders()
+        public void A_checked_out_order_frees_its_table_is_not_checked_out_again_and_is_listed_among_the_finished_orders()
         {
             var order = NewOrder(3, 2);
             // A paid order leaves the terminal's cache, and its ID with it.
             ulong id = order.ID;
             var table = Table.Get(3);
+            Terminals.LoginStaff(4, "4444");
 
             Assert.True(order.Checkout(false));
             Assert.True(SpinWait.SpinUntil(() => table.Order == null && !table.IsLocked, 10000));
+            // A second tap on the checkout button: the paid order is no longer live.
+            Assert.Null(Order.Get(id));
+            Assert.False(order.Checkout(false));
 
             FinishedOrder finished = null;
             Assert.True(SpinWait.SpinUntil(() => FinishedOrder.AllDays.Any(day => FinishedOrder.Count(day) >= 1
@@ -93,14 +97,26 @@ namespace EndToEnd
         }
 
         /// <summary>
+        /// Changes the central server's data file, which it reads again.
+        /// </summary>
+        void ChangeShop(string text, string by)
+        {
+            string shop = Path.Combine(_Terminals.Root, "shop.xml");
+            File.WriteAllText(shop, File.ReadAllText(shop).Replace(text, by));
+        }
+
+        /// <summary>
         /// Waits until the tables are free of locks: adding items, cancelling and checking out end
         /// with an UnlockASync that would undo a lock taken right after them.
         /// </summary>
         static void WaitUnlocked(params Table[] tables) => Assert.True(SpinWait.SpinUntil(() => tables.All(t => !t.IsLocked), 10000));
 
+        /// <summary>
+        /// The waiter puts the menu items on the free table.
+        /// </summary>
         static Order NewOrder(ulong table, params ulong[] menuItems)
         {
-            Terminals.LoginStaff(1, "1111");
+            Terminals.LoginStaff(2, "2222");
             var t = Table.Get(table);
             // The table's last order may still be on its way out.
             Assert.True(SpinWait.SpinUntil(() => t.Order == null && !t.IsLocked, 10000));
@@ -116,7 +132,7 @@ namespace EndToEnd
         [Fact]
         public void The_shops_data_texts_and_bill_header_reach_the_terminal_and_a_change_on_the_server_follows()
         {
-            Assert.Equal(3, Staff.Count);
+            Assert.Equal(5, Staff.Count);
             Assert.Equal(new[] { "D1", "T1", "T2", "T3" }, Table.Search(null).Where(t => t.ID != 0).Select(t => t.Name).OrderBy(n => n));
             Assert.Equal(2, MenuGroup.Count);
             Assert.Equal(4, MenuItem.Count);
@@ -127,8 +143,7 @@ namespace EndToEnd
             Assert.True(SpinWait.SpinUntil(() => RMS.Common.Language.Get("print-label-total") == "Total", 30000));
             Assert.True(SpinWait.SpinUntil(() => File.Exists(Path.Combine(Shark.Framework.DataDirectory, "templates", "bill-header.jpg")), 30000));
 
-            string shop = Path.Combine(_Terminals.Root, "shop.xml");
-            File.WriteAllText(shop, File.ReadAllText(shop).Replace("name=\"Soup\"", "name=\"Soup of the day\""));
+            ChangeShop("name=\"Soup\"", "name=\"Soup of the day\"");
             Assert.True(SpinWait.SpinUntil(() => MenuItem.Get(3).Name == "Soup of the day", 60000));
         }
 
@@ -206,38 +221,54 @@ namespace EndToEnd
         }
 
         [Fact]
-        public void The_bar_marks_items_as_processing_then_served_and_views_a_printing_group()
+        public void In_bartender_mode_the_bar_marks_items_as_processing_then_served_and_only_a_served_order_is_checked_out()
         {
-            var order = NewOrder(1, 1, 2);
-            var items = OrderedItem.Get(order);
-            Terminals.LoginStaff(3, "3333");
+            ChangeShop("bartender=\"false\"", "bartender=\"true\"");
+            try
+            {
+                Assert.True(SpinWait.SpinUntil(() => Configuration.UseBartenderMode, 60000));
+                var order = NewOrder(1, 1, 2);
+                var items = OrderedItem.Get(order);
+                Terminals.LoginStaff(3, "3333");
 
-            Assert.True(Staff.ViewPrintingGroup(PrintingGroup.Get(1)));
-            Assert.True(Terminals.Async<bool>(cb => OrderedItem.MarkAsProcessingASync(cb, null, items)));
-            Assert.True(SpinWait.SpinUntil(() => items.All(i => i.IsProccessing), 10000));
-            Assert.True(Terminals.Async<bool>(cb => OrderedItem.MarkAsServedASync(cb, null, items)));
-            Assert.True(SpinWait.SpinUntil(() => items.All(i => i.IsServed), 10000));
-            Terminals.LoginStaff(1, "1111");
-            Assert.True(Table.Get(1).Lock());
+                Assert.True(Staff.ViewPrintingGroup(PrintingGroup.Get(1)));
+                Assert.True(Terminals.Async<bool>(cb => OrderedItem.MarkAsProcessingASync(cb, null, items)));
+                Assert.True(SpinWait.SpinUntil(() => items.All(i => i.IsProccessing), 10000));
+                Terminals.LoginStaff(4, "4444");
+                Assert.False(order.Checkout(false));
 
-            Assert.True(order.Checkout(false));
+                Terminals.LoginStaff(3, "3333");
+                Assert.True(Terminals.Async<bool>(cb => OrderedItem.MarkAsServedASync(cb, null, items)));
+                Assert.True(SpinWait.SpinUntil(() => items.All(i => i.IsServed), 10000));
+                Terminals.LoginStaff(4, "4444");
+                // The refused checkout unlocks the table after it.
+                WaitUnlocked(Table.Get(1));
+                Assert.True(order.Checkout(false));
+            }
+            finally
+            {
+                ChangeShop("bartender=\"true\"", "bartender=\"false\"");
+                Assert.True(SpinWait.SpinUntil(() => !Configuration.UseBartenderMode, 60000));
+            }
         }
 
         [Fact]
         public void A_staffs_gross_amount_counts_the_orders_they_checked_out()
         {
-            var anna = Terminals.LoginStaff(1, "1111");
-            var before = Terminals.Async<Price>(cb => anna.GetTodayGrossAmountASync(cb)).Value;
+            var dora = Terminals.LoginStaff(4, "4444");
+            var before = Terminals.Async<Price>(cb => dora.GetTodayGrossAmountASync(cb)).Value;
+            var order = NewOrder(1, 3);
 
-            Assert.True(NewOrder(1, 3).Checkout(false));
+            Terminals.LoginStaff(4, "4444");
+            Assert.True(order.Checkout(false));
             // 6.50 and the 10% service fee
-            Assert.True(SpinWait.SpinUntil(() => Terminals.Async<Price>(cb => anna.GetTodayGrossAmountASync(cb)).Value >= before + 7.15M, 60000));
+            Assert.True(SpinWait.SpinUntil(() => Terminals.Async<Price>(cb => dora.GetTodayGrossAmountASync(cb)).Value >= before + 7.15M, 60000));
         }
 
         [Fact]
         public void The_servers_online_order_is_handed_out_once_then_accepted_and_sent_for_delivery()
         {
-            Terminals.LoginStaff(1, "1111");
+            Terminals.LoginStaff(5, "5555");
             Order order = null;
             Assert.True(SpinWait.SpinUntil(() => (order = Order.Search(null).FirstOrDefault(o => o.IsOnline)) != null, 60000));
             Assert.Equal(new ulong[] { 2, 3 }, OrderedItem.Get(order).Select(i => i.MenuItemID).OrderBy(id => id));
@@ -289,14 +320,21 @@ namespace EndToEnd
         [Fact]
         public void Emergency_mode_starts_with_the_servers_token_for_the_terminals_key_and_not_with_another()
         {
-            // Out of touch with the server, the terminal still holds the host session its client recorded.
+            // The terminal holds the host session that its client recorded, then loses touch with
+            // the server: the shop's login no longer reaches it.
             Assert.True(SpinWait.SpinUntil(() => Shop.IsEmergencyModeReady, 60000));
-            Assert.False(Shop.Login("shop", "wrong"));
-            string key = Shop.GenerateEmergencyModeActivationKey();
+            _Terminals.StopCentral();
+            try
+            {
+                Assert.False(Shop.Login("shop", "secret"));
+                string key = Shop.GenerateEmergencyModeActivationKey();
+                Assert.NotNull(key);
 
-            Assert.False(Shop.ActiveEmergencyMode(key, "1"));
-            Assert.True(Shop.ActiveEmergencyMode(key, _Terminals.Token(key)));
-            Assert.True(Shop.IsLoggedIn);
+                Assert.False(Shop.ActiveEmergencyMode(key, "1"));
+                Assert.True(Shop.ActiveEmergencyMode(key, _Terminals.Token(key)));
+                Assert.True(Shop.IsLoggedIn);
+            }
+            finally { _Terminals.StartCentral(); }
         }
 
         [Fact]

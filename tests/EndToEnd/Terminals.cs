@@ -30,7 +30,7 @@ namespace EndToEnd
     /// </summary>
     public sealed class Terminals : IDisposable
     {
-        readonly Process _Central;
+        Process _Central;
         static readonly string Bin = Path.GetDirectoryName(typeof(Terminals).Assembly.Location);
         public readonly string Root = Path.Combine(Path.GetTempPath(), "pos-e2e-" + Guid.NewGuid().ToString("N"));
         public readonly SecondTerminal Second;
@@ -38,20 +38,37 @@ namespace EndToEnd
         public Terminals()
         {
             Directory.CreateDirectory(Root);
-            string shop = Path.Combine(Root, "shop.xml");
-            File.Copy(Path.Combine(Bin, "shop.xml"), shop);
-            _Central = Mono("CentralServer.exe", "--data \"" + shop + "\"", Root);
-            string line;
-            while ((line = _Central.StandardOutput.ReadLine()) != null && !line.StartsWith("Central server accepting")) { }
-            Assert.NotNull(line);
+            File.Copy(Path.Combine(Bin, "shop.xml"), Path.Combine(Root, "shop.xml"));
+            StartCentral();
 
             Start(Path.Combine(Root, "host"));
             Assert.True(Shop.Login("shop", "secret"));
-            Assert.True(SpinWait.SpinUntil(() => Client.Started && Table.Count >= 4 && Staff.Count >= 3, 60000));
+            Assert.True(SpinWait.SpinUntil(() => Client.Started && Table.Count >= 4 && Staff.Count >= 5, 60000));
 
             var domain = AppDomain.CreateDomain("second terminal", null, new AppDomainSetup { ApplicationBase = Bin });
             Second = (SecondTerminal)domain.CreateInstanceAndUnwrap(typeof(SecondTerminal).Assembly.FullName, typeof(SecondTerminal).FullName);
             Assert.True(Second.Start(Path.Combine(Root, "second")));
+        }
+
+        /// <summary>
+        /// Starts the central server replacement on the shop's data file and waits until it accepts.
+        /// </summary>
+        public void StartCentral()
+        {
+            _Central = Mono("CentralServer.exe", "--data \"" + Path.Combine(Root, "shop.xml") + "\"", Root);
+            string line;
+            while ((line = _Central.StandardOutput.ReadLine()) != null && !line.StartsWith("Central server accepting")) { }
+            Assert.NotNull(line);
+        }
+
+        /// <summary>
+        /// Stops the central server replacement at the end of its input.
+        /// </summary>
+        public void StopCentral()
+        {
+            _Central.StandardInput.Close();
+            if (!_Central.WaitForExit(10000))
+                _Central.Kill();
         }
 
         /// <summary>
@@ -119,9 +136,7 @@ namespace EndToEnd
         {
             Second.Stop();
             Shop.Stop();
-            _Central.StandardInput.Close();
-            if (!_Central.WaitForExit(10000))
-                _Central.Kill();
+            StopCentral();
         }
     }
 
@@ -151,7 +166,7 @@ namespace EndToEnd
         /// <summary>
         /// Whether this terminal has joined the host and holds the shop's data from it.
         /// </summary>
-        public bool Joined() => Client.Started && Table.Count >= 4 && Staff.Count >= 3 && MenuItem.Count >= 4;
+        public bool Joined() => Client.Started && Table.Count >= 4 && Staff.Count >= 5 && MenuItem.Count >= 4;
 
         public LoginResult StaffLogin(ulong staff, string pin) => Staff.Get(staff).Login(pin);
 

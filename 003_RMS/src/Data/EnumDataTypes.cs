@@ -270,12 +270,13 @@ namespace RMS.Data
 
         None = Unknown,
         Cancelled = Canceled,
-        MovedOut = Moved,
+        // An item pulled out of its order into the disposal table's order.
+        MovedOut = Pulled,
         Paid = Finished,
         Payed = Finished,
         Processed = Processing,
         Cooked = Processing,
-        Serving = Processing,
+        Serving = Served,
         Queued = Ordered,
         Free = FeeApplied,
         // Items in these states are no longer shown
@@ -376,7 +377,6 @@ namespace RMS.Data
         Security = 32,
         Online = 64,
 
-        General = 128,
         Tables = 256,
         ViewTable = 512,
         ViewOrder = 1024,
@@ -384,18 +384,20 @@ namespace RMS.Data
         Option = 4096,
         OrderEdit = 8192,
         OrderDelete = 16384,
-        POS_TableMove = 32768,
-        RegisterIn = 65536,
         CanAccessBackupOrders = 131072,
-        CanModifyItemLocally = 262144,
         Discount = 524288,
         LessOrderPrint = 1048576,
 
         None = Unknown,
         CanOrder = OrderTaker,
+        // The app lets an order taker move, merge and split orders, which the host asks as these.
+        POS_TableMove = OrderTaker,
+        General = OrderTaker,
         TakeOrder = OrderTaker,
         AddOrderedItem = OrderTaker,
         Bar = Bartender,
+        // The bar marks items as processing and served.
+        RegisterIn = Bartender,
         Cash = Cashier,
         CloseBook = Cashier,
         Operator = Manager,
@@ -403,9 +405,12 @@ namespace RMS.Data
         ManageTableMap = Manager,
         OrderManage = Manager,
         OrderManagement = Manager,
-        PaymentsManagement = Manager,
+        PaymentsManagement = Cashier,
         ForceCancel = Manager,
-        Cancel = Manager,
+        // The app lets staff who edit or delete orders cancel them.
+        Cancel = OrderEdit | OrderDelete,
+        // The app lets staff who edit orders cancel items and change their fees and notes.
+        CanModifyItemLocally = OrderEdit,
         CanDeleteOrder = Manager,
         OnlineOrders = Online,
         ManageOnlineOrders = Online,
