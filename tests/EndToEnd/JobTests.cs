@@ -118,9 +118,7 @@ namespace EndToEnd
         {
             Terminals.LoginStaff(2, "2222");
             var t = Table.Get(table);
-            // The table's last order may still be on its way out.
-            Assert.True(SpinWait.SpinUntil(() => t.Order == null && !t.IsLocked, 10000));
-            Assert.True(t.AddItems(menuItems.Select(id => OrderingItem.Create(id, null, null, 1, "")).ToArray()));
+            Terminals.AddItems(t, menuItems);
             // The order screen holds the table's lock while the order is changed.
             WaitUnlocked(t);
             Assert.True(t.Lock());

@@ -43,7 +43,7 @@ namespace EndToEnd
 
             Start(Path.Combine(Root, "host"));
             Assert.True(Shop.Login("shop", "secret"));
-            Assert.True(SpinWait.SpinUntil(() => Client.Started && Table.Count >= 4 && Staff.Count >= 5, 60000));
+            Assert.True(SpinWait.SpinUntil(Joined, 60000));
 
             var domain = AppDomain.CreateDomain("second terminal", null, new AppDomainSetup { ApplicationBase = Bin });
             Second = (SecondTerminal)domain.CreateInstanceAndUnwrap(typeof(SecondTerminal).Assembly.FullName, typeof(SecondTerminal).FullName);
@@ -92,6 +92,22 @@ namespace EndToEnd
                 Assert.Equal(LoginResult.Succeeded, Staff.Get(id).Login(pin));
             return Staff.Current;
         }
+
+        /// <summary>
+        /// Puts one of each menu item on the table, once its last order is gone and it is free of
+        /// locks, on this terminal.
+        /// </summary>
+        public static void AddItems(Table table, params ulong[] menuItems)
+        {
+            // The table's last order may still be on its way out.
+            Assert.True(SpinWait.SpinUntil(() => table.Order == null && !table.IsLocked, 10000));
+            Assert.True(table.AddItems(menuItems.Select(id => RMS.Data.OrderingItem.Create(id, null, null, 1, "")).ToArray()));
+        }
+
+        /// <summary>
+        /// Whether this terminal has joined a host and holds the shop's data.
+        /// </summary>
+        public static bool Joined() => Client.Started && Table.Count >= 4 && Staff.Count >= 5 && MenuItem.Count >= 4;
 
         /// <summary>
         /// What the central server holds now, asked the way the terminal asks it.
@@ -160,13 +176,13 @@ namespace EndToEnd
         public bool Start(string dataPath)
         {
             Terminals.Start(dataPath);
-            return SpinWait.SpinUntil(Joined, 60000);
+            return SpinWait.SpinUntil(Terminals.Joined, 60000);
         }
 
         /// <summary>
         /// Whether this terminal has joined the host and holds the shop's data from it.
         /// </summary>
-        public bool Joined() => Client.Started && Table.Count >= 4 && Staff.Count >= 5 && MenuItem.Count >= 4;
+        public bool Joined() => Terminals.Joined();
 
         public LoginResult StaffLogin(ulong staff, string pin) => Staff.Get(staff).Login(pin);
 
@@ -177,9 +193,7 @@ namespace EndToEnd
         {
             var t = Table.Get(table);
             Assert.Equal(LoginResult.Succeeded, StaffLogin(2, "2222"));
-            // The table's last order may still be on its way out.
-            Assert.True(SpinWait.SpinUntil(() => t.Order == null && !t.IsLocked, 10000));
-            Assert.True(t.AddItems(new[] { RMS.Data.OrderingItem.Create(menuItem, null, null, 1, "") }));
+            Terminals.AddItems(t, menuItem);
             Assert.True(SpinWait.SpinUntil(() => t.Order != null, 10000));
             return t.Order.ID;
         }
