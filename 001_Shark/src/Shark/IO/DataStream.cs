@@ -335,7 +335,7 @@ namespace Shark.IO
             {
                 // Returns this instance's in-memory bytes to the shared budget before the stream
                 // is released.
-                if (_CurrentStream is MemoryStream)
+                if (_CurrentStream is MemoryStream && _CurrentStream.CanSeek)
                 {
                     lock (_GlobalLocker)
                     {
