@@ -68,7 +68,7 @@ namespace System.IO
                 matchedPosition = sourceBlock.IndexOfSequence(sequence, 0, sourceBlockSize + bufferedBlockSize);
 
                 // If end of read data or specified limit position is reached
-                if (limitPosition > -1 && // A Limitation is set
+                if (matchedPosition < 0 && limitPosition > -1 && // A Limitation is set
                     source.Position == limitPosition) // Reached limit position
                 // Sequence position will be calculated out of read data, this may result in -1 as matched position
                     matchedPosition = sourceBlockSize + bufferedBlockSize - sequence.Length;
@@ -98,9 +98,9 @@ namespace System.IO
             // Read data (including sequence) is copied to output stream
             if (matchedPosition > -1)
             {
-                // The output gets the data up to and including the marker; when the marker is at
-                // position 0 nothing is written, so a marker at the very start is not copied.
-                if (matchedPosition > 0) output.Write(sourceBlock, 0, matchedPosition + sequence.Length);
+                // The output gets the data up to and including the marker, also when the marker is at
+                // position 0.
+                output.Write(sourceBlock, 0, matchedPosition + sequence.Length);
                 // Replace source statement of read data by desire position
                 source.Seek(sequence.Length + matchedPosition - sourceBlockSize - bufferedBlockSize, SeekOrigin.Current);
             }
