@@ -390,6 +390,7 @@ namespace RMS.Net
 
                                                 OnDownloadProgress?.Invoke();
                                             }
+                                            else break;
 
                                             Thread.CurrentThread.Join(10);
                                         }
