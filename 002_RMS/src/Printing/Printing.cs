@@ -62,8 +62,8 @@ namespace RMS.Printing
 
             if (image != null)
             {
-                // Draws at the top of the graphics area; the offset argument is not used here.
-                g.DrawImage(image, new RectangleF(0, 0, pageWidth, ((float)image.Height) * pageWidth / ((float)image.Width)));
+                // Draws at the given offset from the top of the graphics area.
+                g.DrawImage(image, new RectangleF(0, offset, pageWidth, ((float)image.Height) * pageWidth / ((float)image.Width)));
 
                 var h = ((float)image.Height) * pageWidth / ((float)image.Width);
 
@@ -318,7 +318,7 @@ namespace RMS.Printing
                     if (rows[j].Length <= i)
                         continue;
 
-                    font = (colFonts.Length > i) ? (colFonts[i] == null ? DefaultBodyFont : colFonts[i]) : DefaultBodyFont;
+                    font = (colFonts.Length > i) ? (colFonts[i] == null ? (BodyFont ?? DefaultBodyFont) : colFonts[i]) : (BodyFont ?? DefaultBodyFont);
 
                     widths[i] = Math.Max(widths[i], g.MeasureString(rows[j][i], font).Width);
                 }
@@ -347,6 +347,7 @@ namespace RMS.Printing
                 }
 
                 // go to the expandable columns and expand them
+                var naturalWidths = (float[])widths.Clone();
                 for (int j = 0; j < widths.Length; j++)
                 {
                     if ((CanWrap(j) || CanEllipsis(j)) && widths[j] > minimumWidths[j])
@@ -358,16 +359,18 @@ namespace RMS.Printing
 
                         if (widths[j] < minimumWidths[j])
                         {
-                            totalWidth -= minimumWidths[j] - widths[j];
+                            totalWidth -= naturalWidths[j] - minimumWidths[j];
                             total_expands--;
                             widths[j] = minimumWidths[j];
+                            naturalWidths[j] = minimumWidths[j];
 
                             if (total_expands == 0)
                             {
                                 break;
                             }
 
-                            j = 0;
+                            Array.Copy(naturalWidths, widths, widths.Length);
+                            j = -1;
                         }
                     }
                 }
@@ -387,7 +390,7 @@ namespace RMS.Printing
                 float total_height = 0;
                 for (int j = 0; j < widths.Length; j++)
                 {
-                    font = (colFonts.Length > j) ? (colFonts[j] == null ? DefaultBodyFont : colFonts[j]) : DefaultBodyFont;
+                    font = (colFonts.Length > j) ? (colFonts[j] == null ? (BodyFont ?? DefaultBodyFont) : colFonts[j]) : (BodyFont ?? DefaultBodyFont);
 
                     if (rows[i].Length <= j)
                         break;
@@ -453,7 +456,7 @@ namespace RMS.Printing
                     if (rows[j].Length <= i)
                         continue;
 
-                    font = (colFonts.Length > i) ? (colFonts[i] == null ? DefaultBodyFont : colFonts[i]) : DefaultBodyFont;
+                    font = (colFonts.Length > i) ? (colFonts[i] == null ? (BodyFont ?? DefaultBodyFont) : colFonts[i]) : (BodyFont ?? DefaultBodyFont);
 
                     widths[i] = Math.Max(widths[i], g.MeasureString(rows[j][i], font).Width);
                 }
@@ -479,6 +482,7 @@ namespace RMS.Printing
                 }
 
                 // go to the expandable columns and expand them
+                var naturalWidths = (float[])widths.Clone();
                 for (int j = 0; j < widths.Length; j++)
                 {
                     if ((CanWrap(j) || CanEllipsis(j)) && widths[j] > minimumWidths[j])
@@ -487,16 +491,18 @@ namespace RMS.Printing
 
                         if (widths[j] < minimumWidths[j])
                         {
-                            totalWidth -= minimumWidths[j] - widths[j];
+                            totalWidth -= naturalWidths[j] - minimumWidths[j];
                             total_expands--;
                             widths[j] = minimumWidths[j];
+                            naturalWidths[j] = minimumWidths[j];
 
                             if (total_expands == 0)
                             {
                                 break;
                             }
 
-                            j = 0;
+                            Array.Copy(naturalWidths, widths, widths.Length);
+                            j = -1;
                         }
                     }
                 }
@@ -539,7 +545,7 @@ namespace RMS.Printing
                 x = 0;
                 for (int j = 0; j < widths.Length; j++)
                 {
-                    font = (colFonts.Length > j) ? (colFonts[j] == null ? DefaultBodyFont : colFonts[j]) : DefaultBodyFont;
+                    font = (colFonts.Length > j) ? (colFonts[j] == null ? (BodyFont ?? DefaultBodyFont) : colFonts[j]) : (BodyFont ?? DefaultBodyFont);
 
                     if (rows[i].Length <= j)
                         break;
