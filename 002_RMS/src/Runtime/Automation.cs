@@ -176,7 +176,7 @@ namespace RMS.Runtime
 					}
 
 					// Truncates to a 10 ms step, for example 12:00:00.437 becomes 12:00:00.430.
-					return _LastUtcNow.AddMilliseconds(-(_LastUtcNow.Millisecond % 10));
+					return _LastUtcNow.AddTicks(-(_LastUtcNow.Ticks % (10 * TimeSpan.TicksPerMillisecond)));
 				}
 			}
 		}
