@@ -86,7 +86,15 @@ namespace RMS.Services
 						if (port.IsOpen)
 							port.Close();
 
-						port.Open();
+						try
+						{
+							port.Open();
+						}
+						catch (Exception)
+						{
+							port.Dispose();
+							continue;
+						}
 					}
 					else
 					{
