@@ -29,7 +29,7 @@ namespace RMS.Common
         /// </summary>
         public static string Get(string key, string onFailed = "")
         {
-            lock (Data)
+            lock (Locker)
             {
                 return Data.ContainsKey(key) ? Data[key] : onFailed;
             }
@@ -50,7 +50,7 @@ namespace RMS.Common
             get 
             { 
                 // Returns a copy so callers can enumerate it while Mount runs.
-                lock(Data)
+                lock(Locker)
                     return new Dictionary<string, string>(Data);
             }
         }
