@@ -148,9 +148,8 @@ namespace RMS.Data
 			else
 			{
 				// With no suffix the last character belongs to the number and is appended back.
-				// This branch parses with the current culture rather than the shared number
-				// format.
-				price.Value = Decimal.Parse(inputOnlyNumbers + shortener);
+				// This branch parses with the shared number format, like the suffixed branches.
+				price.Value = Decimal.Parse(inputOnlyNumbers + shortener, Common.GlobalSettings.NumberFormat);
 			}
 
 			price.Currency = currency;
