@@ -503,10 +503,10 @@ namespace Shark.Net
                     return invalidConnection;
                 }
 
-                // Null data is allowed only when the handler's data type is Nullable of something;
-                // otherwise the data must be exactly that type or a subclass.
-                if (data == null && Nullable.GetUnderlyingType(services[0].DataType) == null ||
-                    data != null && data.GetType() != services[0].DataType && !data.GetType().IsSubclassOf(services[0].DataType))
+                // Null data is allowed only when the handler's data type is a reference type or Nullable of something;
+                // otherwise the data must be an instance of that type (or of its underlying type when Nullable).
+                if (data == null && services[0].DataType.IsValueType && Nullable.GetUnderlyingType(services[0].DataType) == null ||
+                    data != null && !(Nullable.GetUnderlyingType(services[0].DataType) ?? services[0].DataType).IsInstanceOfType(data))
                 {
                     if (Framework.LogEnabled)
                     {
