@@ -48,7 +48,7 @@ namespace Shark.Net
 				// Closing a connection may raise Closed, whose handler takes this same lock; C#
 				// locks are reentrant, so this thread does not deadlock.
 				lock ( _ManagedConnections )
-					foreach ( Connection connection in _ManagedConnections )
+					foreach ( Connection connection in _ManagedConnections.ToArray() )
 						connection.Close();
 
 				Log.Write( this, LogType.Debug, "Server is stopped" );
