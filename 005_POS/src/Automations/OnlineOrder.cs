@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -40,6 +41,12 @@ namespace POS.Automations
         {
             var temp = date.Split(new string[] { "/", " ", ":" }, StringSplitOptions.None);
             return new DateTime(int.Parse(temp[2]), int.Parse(temp[1]), int.Parse(temp[0]), int.Parse(temp[3]), int.Parse(temp[4]), 0);
+        }
+
+        private static DateTime DeliveryDateFromNote(string note)
+        {
+            string[] lines = note.Split(new string[] { "\n" }, StringSplitOptions.None);
+            return StringToDate(lines[lines.Length - 2]);
         }
 
         public static bool IsCancelable(Business.Order order)
@@ -189,22 +196,22 @@ namespace POS.Automations
                         Dictionary<ulong, DateTime> deliveryDates = new Dictionary<ulong, DateTime>();
 
                         // A single order never enters the sort loop, which runs to Length - 1, so
-                        // its delivery date is parsed here. The date is the fourth note line, as
-                        // built when the order is created below.
+                        // its delivery date is parsed here. The date is the note line before the
+                        // distance, as built when the order is created below.
                         if (all.Length == 1)
-                            deliveryDates[all[0].ID] = StringToDate(all[0].NoteText.Split(new string[] { "\n" }, StringSplitOptions.None)[3]);
+                            deliveryDates[all[0].ID] = DeliveryDateFromNote(all[0].NoteText);
 
                         // A simple exchange sort by delivery date, earliest first. Dates are
                         // parsed once and kept by order ID.
                         for (int i = 0; i < all.Length - 1; i++)
                         {
                             if (!deliveryDates.ContainsKey(all[i].ID))
-                                deliveryDates[all[i].ID] = StringToDate(all[i].NoteText.Split(new string[] { "\n" }, StringSplitOptions.None)[3]);
+                                deliveryDates[all[i].ID] = DeliveryDateFromNote(all[i].NoteText);
 
                             for (int k = i + 1; k < all.Length; k++)
                             {
                                 if (!deliveryDates.ContainsKey(all[k].ID))
-                                    deliveryDates[all[k].ID] = StringToDate(all[k].NoteText.Split(new string[] { "\n" }, StringSplitOptions.None)[3]);
+                                    deliveryDates[all[k].ID] = DeliveryDateFromNote(all[k].NoteText);
 
                                 if (deliveryDates[all[i].ID] > deliveryDates[all[k].ID])
                                 {
@@ -257,12 +264,11 @@ namespace POS.Automations
                                 OrderData order = RMSDataCache<OrderData>.RetriveClone(all[i].ID);
 
                                 // Step two seats a marked priority order whose delivery day has
-                                // arrived in local time. Comparing DayOfYear alone ignores the
-                                // year, so a date late in December and one in early January
-                                // compare by day number only.
+                                // arrived in local time. Whole dates are compared, so the year
+                                // is taken into account.
                                 if (order != null &&
                                     (order.State & (OrderStates.Online | OrderStates.Priority | OrderStates.Marked)) == (OrderStates.Online | OrderStates.Priority | OrderStates.Marked) &&
-                                    deliveryDates[order.ID].DayOfYear <= RMSTime.UtcNow.AddHours(Configuration.TimeZoneOffset).DayOfYear)
+                                    deliveryDates[order.ID].Date <= RMSTime.UtcNow.AddHours(Configuration.TimeZoneOffset).Date)
                                 {
                                     for (int j = 0; j < Tables.Count; j++)
                                     {
@@ -394,11 +400,11 @@ namespace POS.Automations
                             AppliedFee addition = new AppliedFee();
                             ulong waiter = Staff.ID;
                             ulong cashier = Staff.ID;
-                            // The delivery time goes on line four of the note, in local time as
+                            // The delivery time goes on the line before the distance, in local time as
                             // "dd/MM/yyyy HH:mm". StringToDate and the sort above depend on that
                             // position and format.
                             string note = output.Orders[i].ContactName + "\n" + output.Orders[i].ContactNumber + "\n" + output.Orders[i].DeliveryAddress +
-                                "\n" + output.Orders[i].DeliveryTime.AddHours(Configuration.TimeZoneOffset).ToString("dd/MM/yyyy HH:mm") + "\n" +
+                                "\n" + output.Orders[i].DeliveryTime.AddHours(Configuration.TimeZoneOffset).ToString("dd/MM/yyyy HH:mm", CultureInfo.InvariantCulture) + "\n" +
                                 output.Orders[i].Distance;
                             Price price = output.Orders[i].TotalPrice;
                             // The total includes the delivery fee, while the price excludes it.
