@@ -147,6 +147,8 @@ namespace POS.Automations
 
                             UIOperator.Alert(Language.Get("alert-back-printing", ""));
                         }
+                        else
+                            break;
                     }
                 }
             }
