@@ -382,11 +382,11 @@ namespace POS.Business
         }
         public string DeliveryContactNumber
         {
-            get { return IsOnline ? NoteText.Split(new[] { "\n" }, StringSplitOptions.None)?[1] ?? string.Empty : string.Empty; }
+            get { return IsOnline ? NoteText.Split(new[] { "\n" }, StringSplitOptions.None).ElementAtOrDefault(1) ?? string.Empty : string.Empty; }
         }
         public string DeliveryAddress
         {
-            get { return IsOnline ? NoteText.Split(new[] { "\n" }, StringSplitOptions.None)?[2] ?? string.Empty : string.Empty; }
+            get { return IsOnline ? NoteText.Split(new[] { "\n" }, StringSplitOptions.None).ElementAtOrDefault(2) ?? string.Empty : string.Empty; }
         }
         public DateTime ReservationDate
         {
@@ -394,7 +394,7 @@ namespace POS.Business
             {
                 if (IsOnline)
                 {
-                    var s = NoteText.Split(new[] { "\n" }, StringSplitOptions.None)?[3] ?? string.Empty;
+                    var s = NoteText.Split(new[] { "\n" }, StringSplitOptions.None).ElementAtOrDefault(3) ?? string.Empty;
                     // The reservation line is split on "/", " " and ":". It must give exactly five
                     // parts: day, month, year, hour, minute.
                     var ds = s.Split(new[] { "/", " ", ":" }, StringSplitOptions.None);
@@ -417,7 +417,7 @@ namespace POS.Business
                     return new[] { "", "" };
                 else
                 {
-                    var s = NoteText.Split(new[] { "\n" }, StringSplitOptions.None)?[3] ?? string.Empty;
+                    var s = NoteText.Split(new[] { "\n" }, StringSplitOptions.None).ElementAtOrDefault(3) ?? string.Empty;
                     var ds = s.Split(new[] { "/", " ", ":" }, StringSplitOptions.None);
                     if (ds.Length != 5) return new[] { "", "" };
                     // Returns { "day/month", "hour:minute" }. The year is left out.
@@ -432,7 +432,7 @@ namespace POS.Business
                 if (!IsOnline) return 0;
                 var d = 0.0;
                 // A distance that does not parse stays 0.
-                double.TryParse(NoteText.Split(new[] { "\n" }, StringSplitOptions.None)?[4] ?? string.Empty, out d);
+                double.TryParse(NoteText.Split(new[] { "\n" }, StringSplitOptions.None).ElementAtOrDefault(4) ?? string.Empty, out d);
                 return d;
             }
         }
