@@ -57,6 +57,7 @@ namespace POS.Common
 		public static DateTime[] GetFinishedOrderDays()
 		{
 			var root = Path.Combine(Framework.DataDirectory, "orders");
+			if (!Directory.Exists(root)) return new DateTime[0];
 			var dirs = Directory.GetDirectories(root);
 			var days = new List<DateTime>();
 
