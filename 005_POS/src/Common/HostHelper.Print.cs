@@ -58,10 +58,9 @@ namespace POS.Common
 
 				segExtra.SetColumns("", "");
 				segExtra.SetWraps(false, true);
-				// NoteText must hold at least five newline-separated fields: name, telephone,
-				// address, reservation and distance. Fewer fields throw IndexOutOfRangeException,
-				// which is not caught here.
-				var arr = order.NoteText.Split(new String[] { "\n" }, StringSplitOptions.None);
+				// NoteText holds five newline-separated fields: name, telephone,
+				// address, reservation and distance. Missing fields print empty.
+				var arr = ((order.NoteText ?? "") + "\n\n\n\n").Split(new String[] { "\n" }, StringSplitOptions.None);
 				segExtra.AddRow(Language.Get("print-label-name", ""), arr[0]);
 				segExtra.AddRow(Language.Get("print-label-telephone", ""), arr[1]);
 				segExtra.AddRow(Language.Get("print-label-address", ""), arr[2]);
@@ -253,6 +252,7 @@ namespace POS.Common
 				{
 					var stream = new MemoryStream(File.ReadAllBytes(path));
 					order = Serializer.Default.DeserializeWithLengthPrefix<OrderData>(stream);
+					if (order == null) return;
 					// The table's group decides which area printers get the bill. Zero is used
 					// when the table is unknown.
 					workingArea = POS.Business.BusinessEntity<Table, TableData>.Get(order.TableID)?.GroupID ?? 0;
