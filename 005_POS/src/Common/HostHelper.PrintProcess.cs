@@ -34,9 +34,9 @@ namespace POS.Common
 			var order = (OrderData)pps[0];
 			var items = (OrderedItemData[])pps[1];
 			var cancel = (Boolean)pps[2];
-			// Get(...) returns null when the table is missing, and reading .Group then throws.
+			// Get(...) returns null when the table is missing, and the working area is then null.
 			// This happens outside the try block.
-			var workingArea = BusinessEntity<Table, TableData>.Get(order.TableID).Group ?? null;
+			var workingArea = BusinessEntity<Table, TableData>.Get(order.TableID)?.Group;
 
 			try
 			{
