@@ -667,7 +667,8 @@ namespace POS.Net
             {
               _ClientID_2_ClientInfo_LU[clientID].Staff = staff;
               _StaffID_2_ClientID_LU[staff.ID] = clientID;
-              _ViewingPrintingGroups[staff.ID] = 0;
+              lock(_ViewingPrintingGroups)
+                _ViewingPrintingGroups[staff.ID] = 0;
               
               LastClientCredentialUpdate = _ClientID_2_ClientInfo_LU[clientID].LastRenew = RMSTime.UniqueUtcNow;
 
@@ -780,7 +781,7 @@ namespace POS.Net
             var inGroup = false;
 
             lock(_ViewingPrintingGroups)
-              if(_ViewingPrintingGroups.ContainsKey(id) && (_ViewingPrintingGroups[id] == groupID))
+              if(_ViewingPrintingGroups.ContainsKey(id) && (_ViewingPrintingGroups[id] == 0 || _ViewingPrintingGroups[id] == groupID))
                 inGroup = true;
 
             if(inGroup)
