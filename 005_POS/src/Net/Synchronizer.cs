@@ -122,7 +122,7 @@ namespace POS.Net
                 {
                     // At most SynchronizationPackageSize packages are uploaded per cycle. The rest
                     // wait for the following cycles.
-                    for (var index = 0; index < Math.Min(syncIDs.Count, RMS.Common.GlobalSettings.SynchronizationPackageSize); index++)
+                    for (var index = 0; index < syncIDs.Count && instructionPackages.Count < RMS.Common.GlobalSettings.SynchronizationPackageSize; index++)
                     {
                         MemoryStream ms = new MemoryStream(File.ReadAllBytes(Path.Combine(synchronizationBasePath, syncIDs[index] + ".si2")));
                         try { instructionPackages.Add(Shark.Runtime.Serialization.Serializer.Default.Deserialize(ms, typeof(SyncInstructionPackage)) as SyncInstructionPackage); }
