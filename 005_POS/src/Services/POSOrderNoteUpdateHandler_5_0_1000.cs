@@ -26,7 +26,7 @@ public class POSOrderNoteUpdateHandler_5_0_1000 : Net.POSPrivateLanServiceHandle
       // If store operation failed
       if (!Net.Synchronizer.Queue(
         new UpdateOrdersInstruction(target),
-        new AddOrderLogsInstruction(OrderLog.Create(target, OrderActions.NoteChanged, data.Order.NoteText.Length + " -> " + (target.NoteText == null ? 0 : target.NoteText.Length)))
+        new AddOrderLogsInstruction(OrderLog.Create(target, OrderActions.NoteChanged, (data.Order.NoteText == null ? 0 : data.Order.NoteText.Length) + " -> " + (target.NoteText == null ? 0 : target.NoteText.Length)))
       )) return null;
       Business.SynchronizedEntity<OrderData>.Update(target);
       return target;
