@@ -333,11 +333,15 @@ public class Layout_Action : LayoutList
 	{
 		for (int i = 0; i < Cells.Count; i++)
 		{
-			// Cells beyond the adapter count keep their old state instead of being bound, so cell
+			// Cells beyond the adapter count are hidden instead of being bound, so cell
 			// objects are never removed, only reused.
 			if (i >= GO_Action.s.adapter.curChildAdapters.Count)
+			{
+				Cells[i].gameObject.SetActive(false);
 				continue;
+			}
 
+			Cells[i].gameObject.SetActive(true);
 			Cells[i].Init();
 			Cells[i].Adapter = ((GO_ActionCell)Cells[i]).adapter = GO_Action.s.adapter.curChildAdapters[i];
 			Cells[i].LayOuting();
