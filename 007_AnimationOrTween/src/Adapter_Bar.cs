@@ -152,11 +152,11 @@ public class Adapter_Bar : Adapter<Adapter_Bar>
 		if (debugThis)
 			LG.l("H ================================================================================================");
 		
-		// Only consecutive items with the same key share a ticket, so grouping relies on the
-		// dictionary yielding items in the order they were added.
+		// Only consecutive items with the same key share a ticket, so items are walked in
+		// creation-time order.
 		Adapter_BarsTicket prevTicket = null;
 		DateTime now = DateTime.Now.Date;
-		foreach (Adapter_BarsItem adapterItem in Dic_Items.Values)
+		foreach (Adapter_BarsItem adapterItem in Dic_Items.Values.OrderBy(p => p.creationTime))
 		{
 			OrderedItemSessionData its = OrderedItem.GetSessionData(adapterItem.OIID);
 			ulong tableID = its.LastServableTableID;
