@@ -22,6 +22,7 @@ public class EntityMenu : MCEntity<MenuItem> {
 	public GameObject imgObj;
 	bool loadImage;
 	bool force;
+	Texture2D loadedTex;
 	public bool needReSize;
 	public UIFont fontBig, fontSmall;
 
@@ -57,7 +58,11 @@ public class EntityMenu : MCEntity<MenuItem> {
 			// The texture is rebuilt only when forced or when the stored image is newer than the
 			// last one shown. LoadImage resizes the 64x64 placeholder to the real image size.
 			if (force || imgLastUpdate < dbRef.LastImageUpdate) {
+				if (loadedTex != null) {
+					Destroy(loadedTex);
+				}
 				var tt = new Texture2D(64, 64, MGUI.TextureFormat, false, false);
+				loadedTex = tt;
 				tt.LoadImage(dbRef.ImageData);
 				img.mainTexture = tt;
 				imgLastUpdate = dbRef.LastImageUpdate;
@@ -200,8 +205,8 @@ public class EntityMenu : MCEntity<MenuItem> {
 				if (!MCheck.Permission(StaffPermissions.Discount)) { return; }
 
 				Trans_Weighting.StartVector3 = transform.position;
-				// The handler is added on every tap and never removed in this class, so each later
-				// weighing also calls Weighted once for each earlier tap.
+				// The handler is added on every tap; GO_Weighting drops its handlers once a weight
+				// is picked or the screen is reset.
 				GO_Weighting.OnPicked_Decimal += Weighted;
 				GO_Weighting.WeightingItem = dbRef;
 				GO_Weighting.Show ();
