@@ -248,7 +248,7 @@ public class EntityTable : MCEntity<Table> {
 				transOp.gameObject.SetActive (false);
 			} else if (transOp.StartOperationIfPossible(UICamera.hoveredObject, bg.transform.localPosition)) {
 				dTray.ReSetTray();
-			} else if (UICamera.hoveredObject.GetComponent<DraftTray> () != null) {
+			} else if (UICamera.hoveredObject != null && UICamera.hoveredObject.GetComponent<DraftTray> () != null) {
 				dTray.Drop (dbRef);
 			} else {
 				dTray.CancelDrag ();
