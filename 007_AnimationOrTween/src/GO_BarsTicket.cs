@@ -232,10 +232,11 @@ public class Adapter_BarsTicket : Adapter
 
 				if (isOnlineOrder)
 				{
-					var splits = lastOrder.NoteText.Split('\n');
+					var splits = (lastOrder.NoteText ?? "").Split('\n');
 					// Online order notes are expected to have at least four lines; the fourth is
 					// shown as a distance in km.
-					note = splits[0] + "\n" + splits[1] + "\n" + splits[2] + "\n(" + splits[3] + "km)";
+					if (splits.Length >= 4)
+						note = splits[0] + "\n" + splits[1] + "\n" + splits[2] + "\n(" + splits[3] + "km)";
 				}
 
 				var lastStaff = lastOrder.LastStaff;
