@@ -59,7 +59,7 @@ public class GO_EditorOrder : StaticGraphicalObject<GO_EditorOrder>
 			ContentGr.SetActive(false);
 
 			// When an edit was applied, SaveOrderEdit runs once hiding finishes. Otherwise the
-			// table view is restored and the EditorItem state is removed under the state-list
+			// table view is restored and the EditorOrder state is removed under the state-list
 			// lock.
 			if (GO_TableOrder.changed)
 				go_TableOrder.SaveOrderEdit();
@@ -68,7 +68,7 @@ public class GO_EditorOrder : StaticGraphicalObject<GO_EditorOrder>
 				GO_TableOrder.ContentGr.SetActive(true);
 
 				lock (MGUI._UIStatesList)
-					MGUI._UIStatesList.Remove(GUIState.EditorItem);
+					MGUI._UIStatesList.Remove(GUIState.EditorOrder);
 			}
 		}
 	}
