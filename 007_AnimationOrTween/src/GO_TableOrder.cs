@@ -230,6 +230,8 @@ public class GO_TableOrder : StaticGraphicalObject<GO_TableOrder>
             Rect.alpha = 1;
             trans.grOtherBotList.SetActive(true);
             trans.grOtherTopList.SetActive(true);
+            trans.GrOtherObjTop.SetActive(true);
+            trans.GrOtherObjBot.SetActive(true);
             loadingIndicator.SetActive(false);
             MGUI.Prompt(Localization.Get("CantDo"), Localization.Get("str-TableLockedByOther"));
             return false;
@@ -600,7 +602,13 @@ public class GO_TableOrder : StaticGraphicalObject<GO_TableOrder>
                 GO_CheckOut.Show();
             }
             else
+            {
                 MGUI.Toast(ToastType.Overide, 2f, Localization.Get("Tst-CheckOutFailed"));
+                loadingIndicator.SetActive(false);
+                ContentGr.SetActive(true);
+                trans.GrOtherObjTop.SetActive(true);
+                trans.GrOtherObjBot.SetActive(true);
+            }
         }
     }
 
