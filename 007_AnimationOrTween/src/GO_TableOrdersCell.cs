@@ -231,6 +231,7 @@ public class Layout_TableOrdersCell : LayoutCell
       this.buttPlus.SetActive(false);
       this.iconNote.SetActive(false);
       this.bg.width = 450;
+      this.strFees = string.Empty;
       this.UpdateText();
       // In the summary the line total is quantity times the checkout price of the first merged
       // item, for example 2 × 45 = 90.
