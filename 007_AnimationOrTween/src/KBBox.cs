@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using System.Xml.Serialization;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 
@@ -225,7 +226,7 @@ public class KBBox : MonoBehaviour
 		{
 			// decimal.Parse throws on an empty or non-numeric strVal, so a cash box must hold a
 			// number before it is displayed.
-			decimal num = decimal.Parse(strVal);
+			decimal num = decimal.Parse(strVal, CultureInfo.InvariantCulture);
 			strDisp = Price.Create(num, cur).ToString();
 		}
 
@@ -448,7 +449,7 @@ public class KBBox : MonoBehaviour
 		stringIn = ValidateString(stringIn);
 		if (string.IsNullOrEmpty(stringIn)) stringIn = "0";
 		decimal test = 0;
-		Decimal.TryParse(stringIn, out test);
+		Decimal.TryParse(stringIn, NumberStyles.Number, CultureInfo.InvariantCulture, out test);
 		if (mustBeNegative)
 			test = -(Math.Abs(test));
 
