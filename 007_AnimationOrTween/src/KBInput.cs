@@ -573,8 +573,8 @@ public class KBInput : MonoBehaviour
 			return;
 		}
 
-		// The array is never filled here, so cur is null and the VND branches below do not run.
-		Currency[] arCur = new Currency[0];
+		// cur is the currency at the current index, or the first one when the index is out of range.
+		Currency[] arCur = new Currency[0]; BusinessEntity<Currency, CurrencyData>.Populate(out arCur);
 		Currency cur = arCur.FirstOrDefault();
 		try
 		{
@@ -751,7 +751,7 @@ public class KBInput : MonoBehaviour
 		{
 			KeyInput(KeyType.BackSpace);
 		}
-		else if (curEvent.keyCode == KeyCode.Return || curEvent.keyCode == KeyCode.KeypadEnter)
+		else if ((curEvent.keyCode == KeyCode.Return || curEvent.keyCode == KeyCode.KeypadEnter) && curEvent.type == EventType.KeyDown)
 		{
 			if (curBox.inputType == InputType.LoginName || curBox.inputType == InputType.LoginPass)
 			{

@@ -470,7 +470,10 @@ namespace UnityEngine
         public bool isKey { get; internal set; }
         public char character { get; internal set; }
         public KeyCode keyCode { get; internal set; }
+        public EventType type { get; internal set; }
     }
+
+    public enum EventType { KeyDown, KeyUp }
 
     public enum RuntimePlatform { WindowsEditor, LinuxPlayer, Android, IPhonePlayer }
 
