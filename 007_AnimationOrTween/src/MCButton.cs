@@ -53,7 +53,9 @@ public class MCButton : MContainer {
 			}
 			if (toggle == null && (gameObject.GetComponent <UIToggle>() != null)) {
 				toggle = gameObject.GetComponent <UIToggle>();
-				// The change handler is hooked only when the toggle is first found, so repeated
+			}
+			if (toggle != null) {
+				// EventDelegate.Add skips a handler already in the list, so repeated
 				// rearranges do not add it again.
 				EventDelegate.Add (toggle.onChange, OnToggleChange);
 			}

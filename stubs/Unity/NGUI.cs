@@ -124,7 +124,13 @@ public class EventDelegate
 
     EventDelegate(Callback callback) => _Callback = callback;
 
-    public static void Add(List<EventDelegate> list, Callback callback) => list.Add(new EventDelegate(callback));
+    /// <summary>
+    /// A callback already in the list is not added again.
+    /// </summary>
+    public static void Add(List<EventDelegate> list, Callback callback)
+    {
+        if (!list.Exists(d => d._Callback == callback)) list.Add(new EventDelegate(callback));
+    }
 
     public static void Execute(List<EventDelegate> list)
     {
