@@ -39,24 +39,24 @@ public class MCGrid : MContainer {
 		float sdH = 0f;
 		float sdV = 0f;
 		
-		float pdH = pad.x;
-		float pdV = pad.y;
+		float pdH = 0f;
+		float pdV = 0f;
 
 		if (stretchH && type == GridType.Horizontal) {
 			for (int i = 0; i < cells.Count; i++) {
-				pdH += cells[i].wg.width + pad.x;
+				pdH += cells[i].wg.width;
 			}
-			// The scale is (available width minus padding) divided by the total of cell widths
-			// plus padding. For example, width 500, pad 10 and two 100-wide cells give
-			// (500-20)/230, about 2.09.
-			sdH = (wg.width - pad.x * cells.Count) / pdH;
+			// The scale is (available width minus padding) divided by the total of cell widths.
+			// For example, width 500, pad 10 and two 100-wide cells give
+			// (500-30)/200, 2.35.
+			sdH = (wg.width - pad.x * (cells.Count + 1)) / pdH;
 		} else { sdH = 1; }
 
 		if (stretchV && type == GridType.Vertical) {
 			for (int i = 0; i < cells.Count; i++) {
-				pdV += cells[i].wg.height + pad.y;
+				pdV += cells[i].wg.height;
 			}
-			sdV = (wg.height - pad.y * cells.Count) / pdV;
+			sdV = (wg.height - pad.y * (cells.Count + 1)) / pdV;
 		} else { sdV = 1; }
 
 			
