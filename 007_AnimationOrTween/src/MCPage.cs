@@ -98,7 +98,7 @@ public abstract class MCPage<T, B> : MCView<T, B> where B : MCPage<T, B>
         while (row > 1 && (row * minSize.y) > h) { row--; }
 
         //Calculate entity size and reconstruct prefab
-        entSize = new Vector2(wide / (float)col, (whl.height - padBot - padBot) / (float)row);
+        entSize = new Vector2(wide / (float)col, (whl.height - padTop - padBot) / (float)row);
         // The pool holds three pages of slots: previous, current and next. These are laid out side
         // by side and recycled while paging.
         visibleEntCount = ItemsInAPage * 3;
@@ -112,9 +112,9 @@ public abstract class MCPage<T, B> : MCView<T, B> where B : MCPage<T, B>
         }
         // Extra slots left from an earlier, larger layout are hidden rather than destroyed. This
         // lets a later re-init reuse them.
-        for (int i = visibleEntCount; i < MCView<T,B>.Entities.Count; i++)
+        for (int i = 0; i < MCView<T,B>.Entities.Count; i++)
         {
-            MCView<T, B>.Entities[i].gameObject.SetActive(false);
+            MCView<T, B>.Entities[i].gameObject.SetActive(i < visibleEntCount);
         }
 
         if (needResizeAfterResolution)
