@@ -95,6 +95,7 @@ public class MCToast : MonoBehaviour {
             {
                 if (this.isToasting)
                     StopToast();
+                MGUI.CurToast = null;
             }
             else
             {
