@@ -110,10 +110,11 @@ public abstract class MCView<T, B> : MCView where B : MCView<T,B>
     public static B s { get { return _s as B; } }
     public List<GameObject> OtherObjs = new List<GameObject>();
     /// <summary>
-    /// Every construction overwrites the single static instance, so only the last-created view of
+    /// Every Awake overwrites the single static instance, so only the last-awakened view of
     /// each B is reachable through s.
     /// </summary>
-    public MCView() { MCView<T, B>._s = this; }
+    public MCView() { }
+    protected virtual void Awake() { MCView<T, B>._s = this; }
     #endregion
     #region Statics
     public static ViewState vState
