@@ -68,9 +68,9 @@ public class MGUI : MonoBehaviour
 		{
 			Operator.iOSVersion = -1;
 			var o = UnityEngine.SystemInfo.operatingSystem.Replace("iPhone OS ", string.Empty);
-			// Only the first character is parsed, so "10.3" reads as 1. If parsing fails, TryParse
+			// Only the part before the first dot is parsed, so "10.3" reads as 10. If parsing fails, TryParse
 			// writes 0, and the status bar split below is skipped.
-			float.TryParse(o.Substring(0, 1), out Operator.iOSVersion);
+			float.TryParse(o.Split('.')[0], out Operator.iOSVersion);
 			Debug.Log("iOSVersion" + Operator.iOSVersion);
 			var statusBarPixelSize = DisplayMetrics.StatusBarHeight;
 			if(Operator.iOSVersion >= 7f)
