@@ -173,7 +173,7 @@ public class Operator : MonoBehaviour
 
 	void OnApplicationFocus(bool paused)
 	{
-		if (paused && POS.Business.Table.Current != null)
+		if (!paused && POS.Business.Table.Current != null)
 			POS.Business.Table.UnlockASync(POS.Business.Table.Current);
 	}
 
