@@ -299,7 +299,7 @@ public class Trans_TableOrder : Transistor
                 grOtherTopList.SetActive(true);
                 grOtherBotList.SetActive(true);
                 buttDeleteCancelledOrder.SetActive(false);
-                StaticGraphicalObject<GO_TableOrder>.s.layoutL.buttOpenMenu.SetActive(true);
+                StaticGraphicalObject<GO_TableOrder>.s.layoutL.buttSaveOrder.SetActive(true);
             }
             grOtherTopSum.SetActive(false);
             grOtherBotSum.SetActive(false);
