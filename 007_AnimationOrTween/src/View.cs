@@ -79,8 +79,8 @@ public class ViewMenu : MCPage<MenuItem, ViewMenu>
         buttOpenListGroup.SetActive(false);
         string allStr = Localization.Get("grMe-bt-All");
         topLabel.text = allStr;
-        // The menu always opens on the All tab.
-        curRefsGroupName = allStr;//Всегда при включении меню показывается первой вкладка All
+        // The menu opens on the All tab, or on its grouped list when it is locked.
+        curRefsGroupName = locked ? string.Empty : allStr;//Всегда при включении меню показывается первой вкладка All
         if (MCPage<MenuItem, ViewMenu>.CurrentRefsGroup == null) MenuItem.Populate(out MCPage<MenuItem, ViewMenu>.CurrentRefsGroup);
         // On a wide unlocked screen the bars stop short on the right to leave room for the side
         // panel. Otherwise they stretch to the edge.
