@@ -93,8 +93,9 @@ public class ViewTable : MCPage<Table, ViewTable>
         if (vState != ViewState.Shown) return;
         Staff strf = Staff.Current;
         if (strf == null) return;
-        // While a search runs the list is kept as it is. Only the pages are rebound.
-        if (inSearch)
+        // While a search runs or its results are shown, the list is kept as it is. Only the pages
+        // are rebound.
+        if (inSearch || !string.IsNullOrEmpty(curSearch))
         {
             //nothing to do
         }
