@@ -335,9 +335,10 @@ public abstract class GraphicalObject : MonoBehaviour
             frozen = true;
             contentGrWasActive = ContentGr.activeSelf;
             ContentGr.SetActive(false);
+            if (Trans != null)
+                transGrWasActive = Trans.GrTransObj.activeSelf;
             if (!keepBG && Trans != null)
             {
-                transGrWasActive = Trans.GrTransObj.activeSelf;
                 Trans.GrTransObj.SetActive(false);
             }
             OnFreze();
