@@ -90,7 +90,7 @@ namespace Shark.Runtime
             // objects in the same sequence, which prevents lock order deadlocks.
             for (int i = 0; i < _Temp2.Length - 1; i++)
                 for (int j = i + 1; j < _Temp2.Length; j++)
-                    if (_Temp[_Temp2[i]] > _Temp[_Temp2[j]] || _Temp2[i].TypeScopeUniqueIdentifier > _Temp2[j].TypeScopeUniqueIdentifier)
+                    if (_Temp[_Temp2[i]] > _Temp[_Temp2[j]] || (_Temp[_Temp2[i]] == _Temp[_Temp2[j]] && _Temp2[i].TypeScopeUniqueIdentifier > _Temp2[j].TypeScopeUniqueIdentifier))
                     {
                         var _Swap = _Temp2[i];
 
