@@ -95,7 +95,7 @@ namespace Shark.Runtime
                     // TaskCount includes the operator, so TaskCount - 1 is the number of
                     // processors. A flat or growing backlog for ThreadCreationThreshold passes
                     // adds one more processor; at 20 passes of 1 ms that is about 20 ms.
-                    if (_WaitingCount >= _PreviousWaitingCount && TaskCount - 1 < MaxNumberOfThreads)
+                    if (_WaitingCount > 0 && _WaitingCount >= _PreviousWaitingCount && TaskCount - 1 < MaxNumberOfThreads)
                     {
                         // When no processor exists yet, one is created at once so that work is
                         // never stranded.
