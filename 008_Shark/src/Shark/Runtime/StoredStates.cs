@@ -406,6 +406,9 @@ namespace Shark.Runtime
         /// </summary>
         public static bool Set(Type type, string name, params byte[] value)
         {
+            if (value == null)
+                return false;
+
             name = type.AssemblyQualifiedName + SEPERATOR + name;
             lock (_States)
             {
