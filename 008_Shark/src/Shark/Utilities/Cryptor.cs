@@ -17,7 +17,7 @@ namespace Shark.Utilities
             {
                 // Produces lowercase hex without separators, so a 16 byte hash becomes a 32
                 // character string; a null text returns null instead of throwing.
-                return BitConverter.ToString(_MD5.ComputeHash(Encoding.UTF8.GetBytes(text))).Replace("-", string.Empty).ToLowerInvariant();
+                lock (_MD5) return BitConverter.ToString(_MD5.ComputeHash(Encoding.UTF8.GetBytes(text))).Replace("-", string.Empty).ToLowerInvariant();
             }
             catch (CryptographicException) { return null; }
             catch (ObjectDisposedException) { return null; }
@@ -37,7 +37,7 @@ namespace Shark.Utilities
         /// </summary>
         public static byte[] ToMD5(byte[] data)
         {
-            try { return _MD5.ComputeHash(data); }
+            try { lock (_MD5) return _MD5.ComputeHash(data); }
             catch (CryptographicException) { return new byte[0]; }
         }
 
