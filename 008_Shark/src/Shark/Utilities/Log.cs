@@ -75,10 +75,21 @@ namespace Shark.Utilities
 
                     foreach (var _Data in _Buffer)
                     {
-                        if (!_FileLookup.ContainsKey(_Data.Owner))
-                            _FileLookup[_Data.Owner] = string.Format("[{0}-{1}] {2}.log", Process.GetCurrentProcess().StartTime.ToString("yyMMdd"), Process.GetCurrentProcess().Id, _Data.Owner.GetFriendlyName(true).Replace("<", "{").Replace(">", "}"));
+                        try
+                        {
+                            if (!_FileLookup.ContainsKey(_Data.Owner))
+                                _FileLookup[_Data.Owner] = string.Format("[{0}-{1}] {2}.log", Process.GetCurrentProcess().StartTime.ToString("yyMMdd"), Process.GetCurrentProcess().Id, _Data.Owner.GetFriendlyName(true).Replace("<", "{").Replace(">", "}"));
 
-                        Framework.WriteLog(_Data.Owner, _Data.Trace, _FileLookup[_Data.Owner], _Data.Type, _Data.Message);
+                            Framework.WriteLog(_Data.Owner, _Data.Trace, _FileLookup[_Data.Owner], _Data.Type, _Data.Message);
+                        }
+                        catch (ThreadAbortException)
+                        {
+                            throw;
+                        }
+                        catch (Exception)
+                        {
+                            // An entry that cannot be written is skipped so the writer keeps running.
+                        }
                     }
 
                     // Joining the current thread is used only as a 10 ms sleep.
