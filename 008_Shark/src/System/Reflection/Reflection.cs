@@ -40,7 +40,7 @@ namespace System.Reflection
             // Generic methods have their arguments rebuilt with friendly type names; other methods
             // use ToString unchanged, with the CLR's own type spellings.
             return method.IsGenericMethod ?
-                   method.ToString().Split('`')[0] + "<" +
+                   method.Name + "<" +
                    string.Join(", ", method.GetGenericArguments().Select(x => x.GetFriendlyName(includeNamespace)).ToArray()) +
                    ">"
                    :
