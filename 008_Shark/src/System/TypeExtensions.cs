@@ -30,7 +30,7 @@ namespace System
             {
                 // Splitting on the backtick drops the arity suffix, so "List`1" becomes "List";
                 // each argument is named recursively with the same includeNamespace.
-                return (includeNamespace ? type.FullName.Split('`')[0] : type.FullName.Split('`')[0].Split('.').Last()) +
+                return (includeNamespace ? type.GetGenericTypeDefinition().FullName.Split('`')[0] : type.GetGenericTypeDefinition().FullName.Split('`')[0].Split('.').Last()) +
                        "<" + string.Join(", ", type.GetGenericArguments().Select(x => x.GetFriendlyName(includeNamespace)).ToArray()) + ">";
             }
             else
