@@ -41,7 +41,7 @@ public class POSOrderMergeHandler_5_0_1000 : Net.POSPrivateLanServiceHandler<Dat
           // percentage on note line 4 is absent, unparsable or not above zero.
           if (data.Source.TotalPrice + data.Source.Fees != data.Source.TotalPrice) return null;
           double servicePercentage = 0;
-          if (double.TryParse(data.Source.NoteText.Split(new[] { "\n" }, StringSplitOptions.None)[4], out servicePercentage) && servicePercentage > 0) return null;
+          if (double.TryParse(data.Source.NoteText.Split(new[] { "\n" }, StringSplitOptions.None).ElementAtOrDefault(4), out servicePercentage) && servicePercentage > 0) return null;
         } else {
           if (!staff.IsAny(StaffPermissions.CanOrder)) return null;
         }

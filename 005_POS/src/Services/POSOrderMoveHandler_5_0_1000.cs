@@ -33,7 +33,7 @@ public class POSOrderMoveHandler_5_0_1000 : Net.POSPrivateLanServiceHandler<Data
           // The starting value is overwritten whenever parsing succeeds. A move to a table is
           // refused only when line 4 parses to a value above zero.
           double servicePercentage = 1;
-          if (double.TryParse(data.Order.NoteText.Split(new[] { "\n" }, StringSplitOptions.None)[4], out servicePercentage) && servicePercentage > 0) return null;
+          if (double.TryParse(data.Order.NoteText.Split(new[] { "\n" }, StringSplitOptions.None).ElementAtOrDefault(4), out servicePercentage) && servicePercentage > 0) return null;
         }
       } else {
         if (!staff.IsAny(StaffPermissions.CanOrder)) return null;
