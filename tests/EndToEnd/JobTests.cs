@@ -275,6 +275,19 @@ namespace EndToEnd
             Assert.True(order.Accept());
             Assert.True(order.Delivery());
             Assert.True(SpinWait.SpinUntil(() => order.IsAccepted && order.IsDelivering, 10000));
+
+            // With a cashier at work the host sorts its queued orders by delivery time; an address
+            // written on two lines does not stop the orders that come after it.
+            Terminals.LoginStaff(4, "4444");
+            AddOnlineOrder(1002, "Finn", "4 Example Road&#10;Flat 2");
+            AddOnlineOrder(1003, "Gus", "5 Example Road");
+        }
+
+        void AddOnlineOrder(ulong id, string name, string address)
+        {
+            ChangeShop("  <printpage", "  <onlineorder id=\"" + id + "\" name=\"" + name + "\" phone=\"555-0101\" address=\"" + address
+                + "\" fee=\"3.50\" distance=\"1\" minutes=\"30\"><item menuitem=\"1\" name=\"Tea\" price=\"2.50\" /></onlineorder>\n  <printpage");
+            Assert.True(SpinWait.SpinUntil(() => Order.Search(null).Any(o => o.IsOnline && o.DeliveryContactName == name), 60000));
         }
 
         [Fact]
