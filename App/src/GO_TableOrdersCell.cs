@@ -189,7 +189,7 @@ public class Layout_TableOrdersCell : LayoutCell
         lbName.text = go.adapter.Name + "\n";
       string s = go.adapter.orderedItems[0].LastUpdate.CorrectTime().TimeSpanText() + " " + Localization.Get("by") + " " + BusinessEntity<Staff, StaffData>.Get(go.adapter.orderedItems[0].LastStaff.ID).Name;
       // The name gets a narrower width when fee text is present, to make room for it.
-      this.lbName.width = string.IsNullOrEmpty((string) this.strFees) ? 220 : 145;
+      this.lbName.width = string.IsNullOrEmpty(this.strFees) ? 220 : 145;
       this.lbDetail.text = s + " " + Localization.Get("from") + " " + go.adapter.NoteText;
       // Only staff holding the checked permission may act on a trash row, and they can only lower
       // its count.
@@ -204,14 +204,14 @@ public class Layout_TableOrdersCell : LayoutCell
     }
     else if (MGUI.UIState == GUIState.ViewOrder || MGUI.UIState == GUIState.EditorItem)
     {
-      this.iconNote.SetActive(!string.IsNullOrEmpty((string) go.adapter.NoteText));
+      this.iconNote.SetActive(!string.IsNullOrEmpty(go.adapter.NoteText));
       this.lbPrice.text = string.Empty;
       // strFees is cleared before UpdateText runs, so that text from an earlier item does not
       // carry over when the cell is reused.
       this.strFees = string.Empty;
       UpdateText();
             
-      this.lbName.width = string.IsNullOrEmpty((string)this.strFees) ? 220 : 145;
+      this.lbName.width = string.IsNullOrEmpty(this.strFees) ? 220 : 145;
       this.buttMinus.SetActive(true);
       this.buttPlus.SetActive(true);
       this.bg.width = 355;
@@ -235,7 +235,7 @@ public class Layout_TableOrdersCell : LayoutCell
       this.UpdateText();
       // In the summary the line total is quantity times the checkout price of the first merged
       // item, for example 2 × 45 = 90.
-      this.lbPrice.text = ((object) ((decimal) go.adapter.Quan * go.adapter.orderedItems[0].CheckoutPrice)).ToString();
+      this.lbPrice.text = (go.adapter.Quan * go.adapter.orderedItems[0].CheckoutPrice).ToString();
       this.lbName.fontSize = 22;
       this.lbName.text = go.adapter.orderedItems[0].Name + " (" + go.adapter.orderedItems[0].Price.ToShortString(11, true, "K", "M", "B", "T") + ")";
       this.lbQuan.fontSize = 22;
