@@ -75,7 +75,7 @@ namespace POS.Net
         static void SynchronizationTask(object state)
         {
             // While not joined, broadcasts this terminal's own listening port as 4 raw bytes to
-            // UDP port 48225 once per pass, so a host can find it and connect back.
+            // the host's broadcast port (UDP) once per pass, so a host can find it and connect back.
             if (!Started)
             {
                 try
@@ -85,7 +85,7 @@ namespace POS.Net
 
                     Buffer.BlockCopy(new int[] { Shark.Net.Server<Shark.Net.Protocols.Fat>.Port }, 0, buffer, 0, sizeof(int));
 
-                    client.BeginSend(buffer, sizeof(int), new IPEndPoint(Business.Shop.HostSearchAddress, 48225), BeginSendBroadCastCallback, client);
+                    client.BeginSend(buffer, sizeof(int), new IPEndPoint(Business.Shop.HostSearchAddress, Host.BroadcastPort), BeginSendBroadCastCallback, client);
                 }
                 catch (SocketException)
                 {
