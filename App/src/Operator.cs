@@ -171,9 +171,9 @@ public class Operator : MonoBehaviour
 		System.Diagnostics.Process.GetCurrentProcess().Kill();
 	}
 
-	void OnApplicationFocus(bool paused)
+	void OnApplicationFocus(bool hasFocus)
 	{
-		if (!paused && POS.Business.Table.Current != null)
+		if (!hasFocus && POS.Business.Table.Current != null)
 			POS.Business.Table.UnlockASync(POS.Business.Table.Current);
 	}
 
