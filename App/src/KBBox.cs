@@ -173,7 +173,8 @@ public class KBBox : MonoBehaviour
 	{
 		// The current currency is the one at VALS.CurCurrencyIndex; if that index is out of range
 		// the exception is swallowed and the first currency, or null when there is none, is used.
-		Currency[] arCur = new Currency[0]; BusinessEntity<Currency, CurrencyData>.Populate(out arCur);
+		Currency[] arCur;
+		BusinessEntity<Currency, CurrencyData>.Populate(out arCur);
 		Currency cur = arCur.FirstOrDefault();
 		try
 		{
@@ -242,7 +243,8 @@ public class KBBox : MonoBehaviour
 
 	private void DatatostringEDIT()
 	{
-		Currency[] arCur = new Currency[0]; BusinessEntity<Currency, CurrencyData>.Populate(out arCur);
+		Currency[] arCur;
+		BusinessEntity<Currency, CurrencyData>.Populate(out arCur);
 		Currency cur = arCur.FirstOrDefault();
 		try
 		{
@@ -290,7 +292,8 @@ public class KBBox : MonoBehaviour
 
 	public void StringToDATAthenDISPLAY()
 	{
-		Currency[] arCur = new Currency[0]; BusinessEntity<Currency, CurrencyData>.Populate(out arCur);
+		Currency[] arCur;
+		BusinessEntity<Currency, CurrencyData>.Populate(out arCur);
 		Currency cur = arCur.FirstOrDefault();
 		try
 		{

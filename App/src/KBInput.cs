@@ -514,7 +514,8 @@ public class KBInput : MonoBehaviour
 
 	void UpdateKeyBoard()
 	{
-		Currency[] arCur = new Currency[0]; BusinessEntity<Currency, CurrencyData>.Populate(out arCur);
+		Currency[] arCur;
+		BusinessEntity<Currency, CurrencyData>.Populate(out arCur);
 		Currency cur = arCur.FirstOrDefault();
 		try
 		{
@@ -574,7 +575,8 @@ public class KBInput : MonoBehaviour
 		}
 
 		// cur is the currency at the current index, or the first one when the index is out of range.
-		Currency[] arCur = new Currency[0]; BusinessEntity<Currency, CurrencyData>.Populate(out arCur);
+		Currency[] arCur;
+		BusinessEntity<Currency, CurrencyData>.Populate(out arCur);
 		Currency cur = arCur.FirstOrDefault();
 		try
 		{
