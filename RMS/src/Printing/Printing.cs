@@ -292,14 +292,10 @@ namespace RMS.Printing
         }
 
         /// <summary>
-        /// Must follow the same width and height rules as Draw, so the page size matches what is
-        /// drawn.
+        /// The column widths for a table of the given width, the same for Measure and Draw.
         /// </summary>
-        public float Measure(Graphics g, float tableWidth)
+        private float[] ColumnWidths(Graphics g, float tableWidth)
         {
-            if (columns.Length == 0)
-                return 0;
-
             var widths = new float[columns.Length];
             var minimumWidths = new float[columns.Length];
             float totalWidth = 0;
@@ -376,6 +372,21 @@ namespace RMS.Printing
                 }
             }
 
+            return widths;
+        }
+
+        /// <summary>
+        /// Must follow the same width and height rules as Draw, so the page size matches what is
+        /// drawn.
+        /// </summary>
+        public float Measure(Graphics g, float tableWidth)
+        {
+            if (columns.Length == 0)
+                return 0;
+
+            var widths = ColumnWidths(g, tableWidth);
+            System.Drawing.Font font = null;
+
             font = (HeaderFont == null) ? DefaultHeaderFont : HeaderFont;
             float height = font.GetHeight(g) + CellSpacing;
 
@@ -440,73 +451,8 @@ namespace RMS.Printing
             if (columns.Length == 0)
                 return 0;
 
-            var widths = new float[columns.Length];
-            var minimumWidths = new float[columns.Length];
-            float totalWidth = 0;
+            var widths = ColumnWidths(g, tableWidth);
             System.Drawing.Font font = null;
-
-            for (int i = 0; i < columns.Length; i++)
-            {
-                font = (HeaderFont == null) ? DefaultHeaderFont : HeaderFont;
-
-                minimumWidths[i] = widths[i] = g.MeasureString(columns[i], font).Width;
-
-                for (int j = 0; j < rows.Count; j++)
-                {
-                    if (rows[j].Length <= i)
-                        continue;
-
-                    font = (colFonts.Length > i) ? (colFonts[i] == null ? (BodyFont ?? DefaultBodyFont) : colFonts[i]) : (BodyFont ?? DefaultBodyFont);
-
-                    widths[i] = Math.Max(widths[i], g.MeasureString(rows[j][i], font).Width);
-                }
-
-                totalWidth += widths[i] + CellSpacing;
-            }
-
-            totalWidth -= CellSpacing;
-
-            if (totalWidth < tableWidth)
-            {
-                for (int i = 0; i < widths.Length; i++)
-                    widths[i] += (tableWidth - totalWidth) / widths.Length;
-            }
-            else
-            {
-                // find the total number of columns which can expand/shrink
-                int total_expands = 0;
-                for (int j = 0; j < widths.Length; j++)
-                {
-                    if ((CanWrap(j) || CanEllipsis(j)) && widths[j] > minimumWidths[j])
-                        total_expands++;
-                }
-
-                // go to the expandable columns and expand them
-                var naturalWidths = (float[])widths.Clone();
-                for (int j = 0; j < widths.Length; j++)
-                {
-                    if ((CanWrap(j) || CanEllipsis(j)) && widths[j] > minimumWidths[j])
-                    {
-                        widths[j] -= (totalWidth - tableWidth) / total_expands;
-
-                        if (widths[j] < minimumWidths[j])
-                        {
-                            totalWidth -= naturalWidths[j] - minimumWidths[j];
-                            total_expands--;
-                            widths[j] = minimumWidths[j];
-                            naturalWidths[j] = minimumWidths[j];
-
-                            if (total_expands == 0)
-                            {
-                                break;
-                            }
-
-                            Array.Copy(naturalWidths, widths, widths.Length);
-                            j = -1;
-                        }
-                    }
-                }
-            }
 
             float theight = 0;
             if (DrawHeaderBorder)
