@@ -85,6 +85,10 @@ namespace Tests
             var entry = Cache<int, Note>.GetEntry(7);
             Assert.Equal("kept", entry.Data.Text);
             Assert.Equal(CacheExtractionModes.PrimaryFileContents, entry.DataExtractionMode);
+
+            // An entry written with no data reads back as empty text.
+            Assert.True(Cache<int, Note>.Update(9, null));
+            Assert.Equal("", Cache<int, Note>.GetEntry(9).ToString());
         }
 
         [Fact]
@@ -92,10 +96,20 @@ namespace Tests
         {
             var note = new Note { Text = "paid" };
             Assert.True(Cache<int, Note>.Update(8, note));
+            var entry = Cache<int, Note>.GetEntry(8);
+            Assert.True(entry.CreationTimeUtc <= DateTime.UtcNow);
             Assert.True(Cache<int, Note>.Delete(8));
 
             Assert.Null(Cache<int, Note>.Retrive(8));
             GC.KeepAlive(note);
+
+            // Written again, the entry is created anew, not updated with its old times.
+            var actions = new ConcurrentQueue<CacheEntryActions>();
+            CacheEntryModifiedEventHandler<int, Note> seen = (e, action) => { if (e == entry) actions.Enqueue(action); };
+            CacheEntry<int, Note>.EntryModified += seen;
+            try { Assert.True(Cache<int, Note>.Update(8, note)); }
+            finally { CacheEntry<int, Note>.EntryModified -= seen; }
+            Assert.Equal(CacheEntryActions.Create, Assert.Single(actions));
         }
 
         [Fact]

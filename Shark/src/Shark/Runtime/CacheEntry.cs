@@ -36,8 +36,8 @@ namespace Shark.Runtime
         /// <summary>Gets the method which the time that entry's information are extracted from</summary>
         public CacheExtractionModes TimeExtractionMode
         {
-            // Stays Unknown until times are first read. After that, times are cached and never
-            // re-read from disk.
+            // Stays Unknown until times are first read. After that, times are cached and not
+            // re-read from disk until the entry is deleted.
             get; private set;
         } = CacheExtractionModes.Unknown;
         /// <summary>Gets the method which the time that entry's temporary data are extracted from</summary>
@@ -364,9 +364,11 @@ namespace Shark.Runtime
                 {
                     if (File.Exists(PrimaryFileName)) File.Delete(PrimaryFileName);
                     if (File.Exists(BackupFileName)) File.Delete(BackupFileName);
-                    // The data in memory goes with its files, so that a deleted entry, which stays
-                    // in the map while it is referenced, reads as missing rather than as its old data.
+                    // The data and times in memory go with its files, so that a deleted entry, which
+                    // stays in the map while it is referenced, reads as missing rather than as its old
+                    // data, and a later update creates it anew.
                     if (DataReference != null) DataReference.Target = null;
+                    TimeExtractionMode = CacheExtractionModes.Unknown;
 
                     lock (Cache<TIndex, TData>.DeletingIndexes)
                     {
@@ -506,9 +508,8 @@ namespace Shark.Runtime
         {
             TData data;
 
-            // Returns an empty string when the data cannot be read. The data.ToString call also
-            // throws when the stored data is null.
-            return TryRetriveData(out data) ? data.ToString() : "";
+            // Returns an empty string when the data cannot be read or is null.
+            return TryRetriveData(out data) ? data?.ToString() ?? "" : "";
         }
     #endregion
     }
