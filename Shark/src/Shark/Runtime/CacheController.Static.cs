@@ -60,12 +60,12 @@ namespace Shark.Runtime
                         // skipped but are not deleted.
                         if (!ulong.TryParse(Path.GetFileNameWithoutExtension(indexFile), out fileName)) continue;
 
-                        string mark = File.ReadAllText(indexFile);
-
                         // Moves the counter past every index found, even when a later duplicate
-                        // mark loses. This keeps new allocations from reusing a number already on
-                        // disk.
+                        // mark loses or the file cannot be read. This keeps new allocations from
+                        // reusing a number already on disk.
                         _CurrentFileIndex = Math.Max(_CurrentFileIndex, fileName);
+
+                        string mark = File.ReadAllText(indexFile);
 
                         // When two index files hold the same mark, the first one enumerated wins.
                         if (!_Caches.ContainsKey(mark)) _Caches[mark] = fileName;
