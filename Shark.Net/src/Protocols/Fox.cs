@@ -668,9 +668,6 @@ namespace Shark.Net.Protocols
 
         private void _WriteRequest(SharkOutgoingRequestMessage message, Connection connection, OutgoingStream stream)
         {
-            lock (_PendingTransactions)
-                _PendingTransactions.Enqueue(message.TransactionID);
-
             int serviceID;
             lock (_ServerCooperationInfo)
             {
@@ -682,10 +679,13 @@ namespace Shark.Net.Protocols
             if (serviceID == 0)
             {
                 // An unknown service fails locally with UnrecognizedService, and nothing is
-                // written to the stream. Its transaction ID is still left in _PendingTransactions.
+                // written to the stream or queued in _PendingTransactions.
                 connection.Queue(new SharkIncomingResponseMessage(message.TransactionID, RequestResult.UnrecognizedService, null));
                 return;
             }
+
+            lock (_PendingTransactions)
+                _PendingTransactions.Enqueue(message.TransactionID);
 
             using (BinaryWriter bw = new BinaryWriter(stream))
             {
