@@ -568,9 +568,8 @@ namespace RMS.Printing
 
             SizeF size = g.MeasureString(text, font, (int)Math.Round(width));
 
-            // The draw rectangle is sized to the measured text, not the column, so alignment works
-            // within the text width.
-            g.DrawString(text, font, new SolidBrush(Color.Black), new RectangleF(x, y, size.Width, size.Height), format);
+            // The draw rectangle is as wide as the column, so alignment places the text within it.
+            g.DrawString(text, font, new SolidBrush(Color.Black), new RectangleF(x, y, width, size.Height), format);
             return size.Height;
         }
 
