@@ -271,10 +271,12 @@ namespace EndToEnd
             Assert.True(SpinWait.SpinUntil(() => (order = Order.Search(null).FirstOrDefault(o => o.IsOnline)) != null, 60000));
             Assert.Equal(new ulong[] { 2, 3 }, OrderedItem.Get(order).Select(i => i.MenuItemID).OrderBy(id => id));
             Assert.False(RMSCommunicator.Request<ulong, bool>("Coffee.AcceptOnlineOrder", 1001, true));
+            Assert.DoesNotContain(order.ID, Order.AllWaitingAndAccepted.Select(o => o.ID));
 
             Assert.True(order.Accept());
             Assert.True(order.Delivery());
             Assert.True(SpinWait.SpinUntil(() => order.IsAccepted && order.IsDelivering, 10000));
+            Assert.Contains(order.ID, Order.AllWaitingAndAccepted.Select(o => o.ID));
 
             // With a cashier at work the host sorts its queued orders by delivery time; an address
             // written on two lines does not stop the orders that come after it.

@@ -707,7 +707,7 @@ namespace POS.Business
         {
             get
             {
-                return GetWithStates(OrderStates.Waiting, OrderStates.Normal);
+                return GetWithStates(OrderStates.Waiting | OrderStates.Accepted, OrderStates.Normal);
             }
         }
         public static Order[] AllDelivering

@@ -68,11 +68,11 @@ namespace POS.Business
                 Framework.Start();
                 
                 #region Synchronize entities        
-                // Orders are initialized before items because an item's session data looks up its
+                // Orders and tables are initialized before items because an item's session data looks up its
                 // order and table. This relies on the cache that Framework.Start has just loaded.
                 Order._Initialize();
-                OrderedItem._Initialize();
                 Table._Initialize();
+                OrderedItem._Initialize();
                 TableGroup._Initialize();
                 PrintingGroup._Initialize();
                 #endregion
