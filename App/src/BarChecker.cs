@@ -172,12 +172,10 @@ public class BarChecker : MonoBehaviour
                             newestCreationTime = date;
                     }
 
-                    // This is updated inside the order loop. Later orders are then compared
-                    // against the running maximum, not the previous scan's.
-                    lastNewestCreationTime = newestCreationTime; 
-
                     LItems.AddRange(orders[i].Items);
                 }
+
+                lastNewestCreationTime = newestCreationTime; 
 
                 //-----------------------------------------------
                 if (NewCount > 0 || CancelledCount > 0)

@@ -83,9 +83,9 @@ public class GO_MenuGroups : StaticGraphicalObject<GO_MenuGroups> {
     }
 
     protected override void OnTurnVisible() {
+        Rect.alpha = 1f;
         // Highlights are only refreshed with the order docked or mini.
         if(GO_TableOrder.stt != Stt.Dock && GO_TableOrder.stt != Stt.Mini) return;
-        Rect.alpha = 1f;
         for (int i = 0; i < layoutL.Cells.Count; i++) {
             // A null group is the "all items" entry, highlighted when no group is chosen.
             if(curMenuGroup != null && (layoutL.Cells[i].Adapter as Adapter_MenuGroupsCell).MenuGroup != null && curMenuGroup.ID == (layoutL.Cells[i].Adapter as Adapter_MenuGroupsCell).MenuGroup.ID) {
