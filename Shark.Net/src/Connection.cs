@@ -324,16 +324,16 @@ namespace Shark.Net
             }
         }
         /// <summary>
-        /// Locks are taken in the order op, read, write, as _EndClose takes them, so no reader or
-        /// writer can use the stream while the socket is swapped.
+        /// Locks are taken in the order read, write, op so no reader or writer can use the stream
+        /// while the socket is swapped; _EndClose takes them in the order op, read, write.
         /// </summary>
         public bool Reconnect()
         {
-            lock (_OpLock)
+            lock (_RdLock)
             {
-                lock (_RdLock)
+                lock (_WrLock)
                 {
-                    lock (_WrLock)
+                    lock (_OpLock)
                     {
                         // Only an active or handshaking link to a known server can be reconnected;
                         // passive connections have no RemoteServer and always return false.
