@@ -68,8 +68,9 @@ namespace POS.Business
                 Framework.Start();
                 
                 #region Synchronize entities        
-                // Orders and tables are initialized before items because an item's session data looks up its
-                // order and table. This relies on the cache that Framework.Start has just loaded.
+                // Orders and tables are initialized before items because an item's session data
+                // looks up its order and table. This relies on the cache that Framework.Start has
+                // just loaded.
                 Order._Initialize();
                 Table._Initialize();
                 OrderedItem._Initialize();
