@@ -97,6 +97,7 @@ namespace Tests
             var note = new Note { Text = "paid" };
             Assert.True(Cache<int, Note>.Update(8, note));
             var entry = Cache<int, Note>.GetEntry(8);
+            // Reading the times keeps them in the entry's memory.
             Assert.True(entry.CreationTimeUtc <= DateTime.UtcNow);
             Assert.True(Cache<int, Note>.Delete(8));
 
